@@ -1,0 +1,328 @@
+using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using ZenveRo.ViewModels;
+using System.Windows.Forms;
+
+namespace ZenveRo.Function
+{
+    internal class RegistryHelper
+    {
+        public readonly string DefaultString = "";
+        public readonly string DefaultDateTimeString = "0";
+
+        public readonly string DefaultDictionary = "{}";
+        public readonly string DefaultJson = "{}";
+
+        public readonly int DefaultIndex = 0;
+        public readonly int DefaultInteger = 0;
+        public readonly int DefaultIntegerNegative = -1;
+        public readonly bool DefaultBoolTrue = true;
+        public readonly bool DefaultBoolFalse = false;
+
+        public readonly string AppNamePath = @"\ExtendOffice\Jalbetor for Outlook\";
+        public readonly string RegistryPath = @"software\ZallaRix\Jalbetor for Outlook\";
+        public readonly string RegistryAppRootPath = @"software\ZallaRix\Jalbetor for Outlook\JalbetorAI";
+        public readonly string RegistryCommonPath = @"software\ZallaRix\Jalbetor for Outlook\JalbetorAI\Common\";
+        public readonly string RegistryWindowPath = @"software\ZallaRix\Jalbetor for Outlook\JalbetorAI\Window\";
+        public readonly string RegistryJalbetorConfig = @"software\ZallaRix\Jalbetor for Outlook\OutlookToolsConfig\";
+        public readonly string RegistryJalbetorLocalAIConfig = @"software\JalbetorForExcel\DlgConfig\LocalAI\";
+
+        public readonly string SelectPathTitle;
+        public readonly string SelectFileTitle;
+
+        public readonly string RegistryWindowWidth = "WindowWidth";
+        public readonly string RegistryWindowHeight = "WindowHeight";
+
+        public readonly string RegistryTextKey = "Text";
+        public readonly string RegistryParts = "Parts";
+        public readonly string RegistryIndex = "Index";
+        public readonly string RegistrySelectedKey = "Selected";
+        public readonly string RegistryValueKey = "Value";
+        public readonly string RegistryVisibilityKey = "Visibility";
+
+        public readonly string AudioFileFiter = "Audio Files (*.flac;*.mp3;*.mp4;*.mpeg;*.mpga;*.m4a;*.ogg;*.wav;*.webm)|*.flac;*.mp3;*.mp4;*.mpeg;*.mpga;*.m4a;*.ogg;*.wav;*.webm";
+
+        public bool DoesRegistryPathExist(string aRegistryPath)
+        {
+            return Registry.CurrentUser.OpenSubKey(aRegistryPath) != null;
+        }
+
+        public T ReadValueFromRegistry<T>(string aRegistryPath, string aRegistryKey, T aDefaultValue, bool aDecrypt = false)
+        {
+            object result = aDefaultValue;
+
+            try
+            {
+                using (RegistryKey rKey = Registry.CurrentUser.OpenSubKey(aRegistryPath, true))
+                {
+                    if (rKey != null)
+                    {
+                        var aRegistryValue = rKey.GetValue(aRegistryKey, aDefaultValue);
+                        if (aRegistryValue != null)
+                        {
+                            if (aDecrypt)
+                            {
+                                var key = aRegistryValue.ToString();
+                                key = Decode(key, "");
+
+                                result = key;
+                            }
+                            else
+                            {
+                                result = (T)Convert.ChangeType(aRegistryValue, typeof(T));
+                            }
+                        }
+                    }
+                }
+            }
+            catch
+            {
+
+            }
+            return (T)result;
+        }
+
+        public List<T> ReadListFromRegistry<T>(string aRegistryPath, string aSubKeyName)
+        {
+            var resultList = new List<T>();
+            string fullPath = Path.Combine(aRegistryPath, aSubKeyName);
+
+            using (RegistryKey userKey = Registry.CurrentUser.OpenSubKey(fullPath))
+            {
+                if (userKey != null)
+                {
+                    string[] valueNames = userKey.GetValueNames();
+
+                    foreach (var valueName in valueNames)
+                    {
+                        object value = userKey.GetValue(valueName);
+                        if (value != null)
+                        {
+                            T actualValue = (T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+                            resultList.Add(actualValue);
+                        }
+                    }
+                }
+            }
+            return resultList;
+        }
+
+        public void WriteValueToRegistry<T>(string aRegistryPath, string aRegistryKey, T aRegistryValue, bool Encrypt = false)
+        {
+            try
+            {
+                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(aRegistryPath))
+                {
+                    if (Encrypt)
+                    {
+                        var key = aRegistryValue.ToString();
+                        key = Encode(key, "");
+
+                        rKey?.SetValue(aRegistryKey, key);
+                    }
+                    else
+                    {
+                        rKey?.SetValue(aRegistryKey, aRegistryValue);
+                    }
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+        public void WriteListToRegistry<T>(string aRegistryPath, string aSubKeyName, List<T> aRegistryValue)
+        {
+            string fullPath = Path.Combine(aRegistryPath, aSubKeyName);
+
+            using (RegistryKey userKey = Registry.CurrentUser.OpenSubKey(fullPath, true))
+            {
+                if (userKey != null)
+                {
+                    string[] valueNames = userKey.GetValueNames();
+                    foreach (var valueName in valueNames)
+                    {
+                        userKey.DeleteValue(valueName, false);
+                    }
+                }
+            }
+
+            if (aRegistryValue.Count == 0)
+                return;
+
+            using (RegistryKey userKey = Registry.CurrentUser.CreateSubKey(fullPath))
+            {
+                for (int aIndex = 0; aIndex < aRegistryValue.Count; aIndex++)
+                {
+                    userKey.SetValue((aIndex + 1).ToString(System.Globalization.CultureInfo.InvariantCulture), aRegistryValue[aIndex]);
+                }
+            }
+        }
+
+        public void SaveListToFile(string aFilePath, List<string> aList, Encoding aEncoding = null)
+        {
+            try
+            {
+                if (aEncoding == null)
+                    aEncoding = Encoding.UTF8;
+
+                var folderPath = Path.GetDirectoryName(aFilePath);
+                if (!string.IsNullOrEmpty(folderPath) && !Directory.Exists(folderPath))
+                {
+                    Directory.CreateDirectory(folderPath);
+                }
+
+                File.WriteAllLines(aFilePath, aList, aEncoding);
+            }
+            catch
+            {
+
+            }
+        }
+
+        public bool GetFileNameFromDialog(ref string aFileName, string aFileFilter, bool allowMultiSelect = true, string aName = " ", string aTitleId= "")
+        {
+            try
+            {
+                aFileName = string.Empty;
+                var aFileList = new List<string>();
+                var isGetFile = GetFileNameFromDialog(aFileList, aFileFilter, allowMultiSelect, aName, aTitleId);
+                if (!isGetFile)
+                    return false;
+
+                aFileName = aFileList[0];
+                return true;
+            }
+            catch
+            {
+
+            }
+            return false;
+        }
+
+        public bool GetFileNameFromDialog(List<string> aFileList, string aFileFilter, bool allowMultiSelect = true, string aName = " ", string aTitleId = "")
+        {
+            try
+            {
+                using (System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog())
+                {
+                    string registryFIleNameKey = RegistryAppRootPath;
+                    var DefaultDirectory = ReadValueFromRegistry(registryFIleNameKey, aName, DefaultString);
+                    openFileDialog.InitialDirectory = DefaultDirectory;
+                    openFileDialog.Title = aTitleId == string.Empty ? GlobalHelper.CurrentLang.GetXMLText("SelectFileTitle") : GlobalHelper.CurrentLang.GetXMLText(aTitleId);
+                    openFileDialog.Filter = aFileFilter;
+                    openFileDialog.Multiselect = allowMultiSelect;
+                    if (openFileDialog.ShowDialog() == DialogResult.OK)
+                    {
+                        foreach (var fileName in openFileDialog.FileNames)
+                        {
+                            aFileList.Add(fileName);
+                        }
+
+                        string lastDirectory = Path.GetDirectoryName(openFileDialog.FileName);
+                        WriteValueToRegistry(registryFIleNameKey, aName, lastDirectory);
+                        return true;
+                    }
+                }
+            }
+            catch
+            {
+
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// aKey为8位的字符串 number and character
+        /// 加密
+        /// </summary>
+        public string Encode(string aSource, string aKey="")
+        {
+            var resultString = "";
+
+            try
+            {
+                if (string.IsNullOrEmpty(aKey))
+                {
+                    aKey = "CHANGEME";
+                }
+
+                StringBuilder sb = new StringBuilder();
+                using (var dESCryptoServiceProvider = new DESCryptoServiceProvider())
+                {
+
+                    byte[] keyBytes = System.Text.Encoding.ASCII.GetBytes(aKey);
+                    byte[] ivBytes = System.Text.Encoding.ASCII.GetBytes(aKey);
+                    byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(aSource);
+                    dESCryptoServiceProvider.Mode = CipherMode.CBC;
+                    dESCryptoServiceProvider.Key = keyBytes;
+                    dESCryptoServiceProvider.IV = ivBytes;
+
+                    using (var memoryStream = new System.IO.MemoryStream())
+                    {
+                        using (var cryptoStream = new CryptoStream(memoryStream, dESCryptoServiceProvider.CreateEncryptor(), CryptoStreamMode.Write))
+                        {
+                            cryptoStream.Write(inputBytes, 0, inputBytes.Length);
+                            cryptoStream.FlushFinalBlock();
+
+                            resultString = Convert.ToBase64String(memoryStream.ToArray());
+                        }
+                    }
+                }
+            }
+            catch
+            {
+
+            }
+
+            return resultString;
+        }
+
+        /// <summary>
+        /// aKey为8位的字符串 number and character
+        /// 解密
+        /// </summary>
+        public string Decode(string aSource, string aKey = "")
+        {
+            var resultString = "";
+            try
+            {
+                if (string.IsNullOrEmpty(aKey))
+                {
+                    aKey = "CHANGEME";
+                }
+
+                var realString = Convert.FromBase64String(aSource);
+
+                using (var dESCryptoServiceProvider = new DESCryptoServiceProvider())
+                {
+                    dESCryptoServiceProvider.Key = Encoding.ASCII.GetBytes(aKey);
+                    dESCryptoServiceProvider.IV = Encoding.ASCII.GetBytes(aKey);
+
+                    var memoryStream = new MemoryStream();
+                    using (var cryptoStream = new CryptoStream(memoryStream, dESCryptoServiceProvider.CreateDecryptor(), CryptoStreamMode.Write))
+                    {
+                        cryptoStream.Write(realString, 0, realString.Length);
+                        cryptoStream.FlushFinalBlock();
+                        cryptoStream.Close();
+                    }
+
+                    resultString = Encoding.UTF8.GetString(memoryStream.ToArray());
+
+                    memoryStream.Close();
+                }
+            }
+            catch
+            {
+
+            }
+
+            return resultString;
+        }
+    }
+}
