@@ -115,6 +115,19 @@ namespace ZenveRo.Controls
             }
             catch { }
         }
+        private void BindEvent()
+        {
+            AIMailActionTaskPane.VisibleStateChange += FeatureTaskPane_VisibleStateChange;
+            AIMailActionTaskPane.DockPositionStateChange += FeatureTaskPane_DockPositionStateChange;
+        }
+
+        private void UnbindEvent()
+        {
+            if (AIMailActionTaskPane == null) return;
+            AIMailActionTaskPane.VisibleStateChange -= FeatureTaskPane_VisibleStateChange;
+            AIMailActionTaskPane.DockPositionStateChange -= FeatureTaskPane_DockPositionStateChange;
+        }
+
         public int GetExpandedTaskPaneWidth()
         {
             return GlobalHelper.CurrentOutlook.ExpandedTaskPaneWidth(this);
@@ -220,6 +233,7 @@ namespace ZenveRo.Controls
         {
             if (sender is MetroTabItem tabItem)
             {
+                tabItem.IsSelected = true;
                 if (!DataContextViewModel.IsExpanded)
                 {
                     ToggleTaskPane(true, true);

@@ -1,6 +1,7 @@
 using AIService;
+using AIService.Service;
 using ZenveRo.Function;
-using ZenveRo.Function.RibbonHelper;
+using static ZenveRo.Function.RibbonHelper;
 using ZenveRo.ViewModels;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;

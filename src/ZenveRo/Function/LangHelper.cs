@@ -236,10 +236,10 @@ namespace ZenveRo.Function
             try
             {
                 var aLangId = CurrentLangID;
-                if (!LangDic.ContainsKey(aLangId))
+                if (!LangDic.ContainsKey(aLangId) || LangDic[aLangId].Resource == null)
                 {
                     aLangId = GlobalHelper.CurrentOutlook.LangID;
-                    if (!LangDic.ContainsKey(aLangId))
+                    if (!LangDic.ContainsKey(aLangId) || LangDic[aLangId].Resource == null)
                     {
                         aLangId = (int)ERegistryEntry.EN;
                     }

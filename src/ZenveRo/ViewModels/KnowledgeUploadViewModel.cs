@@ -1,13 +1,7 @@
 using AIService.Model;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using GalaSoft.MvvmLight.Messaging;
-using ZenveRo.Function.AI;
-using ZenveRo.Function.VstoHelper;
-using ZenveRo.GlobalHelper;
-using ZenveRo.Messages;
 using ZenveRo.Models;
-using ZenveRo.UserControls.KnowledgeBase;
 using ZenveRo.Views;
 using Microsoft.Office.Interop.Outlook;
 using System;

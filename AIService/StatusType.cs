@@ -1,0 +1,9 @@
+namespace AIService
+{
+    public enum StatusType
+    {
+        Normal,
+        Unauthorized,
+        NotBalance
+    }
+}

@@ -1,0 +1,55 @@
+namespace ZenveRo.Function
+{
+    /// <summary>
+    /// The language LCIDs kept in the registry's LCIDDec value.
+    /// </summary>
+    internal enum ERegistryEntry
+    {
+        EN = 1033,
+        EN_UK = 2057,
+        FR = 1036,
+        FR_CA = 3084,
+        DEU = 1031,
+        NL = 1043,
+        IT = 1040,
+        HE = 1037,
+        AR = 1025,
+        ES_MEX = 2058,
+        ES = 3082,
+        ES2 = 1034,
+        PRC = 2052,
+        Taiwan = 1028,
+        BG = 1026,
+        CA = 1027,
+        CS = 1029,
+        DA = 1030,
+        ET = 1061,
+        FI = 1035,
+        EL = 1032,
+        HU = 1038,
+        HI = 1081,
+        GA = 2108,
+        JA = 1041,
+        KK = 1087,
+        KO = 1042,
+        LV = 1062,
+        LT = 1063,
+        MS = 1086,
+        PL = 1045,
+        PT_BR = 1046,
+        PT_PT = 2070,
+        RU = 1049,
+        sr_Latn = 9242,
+        SK = 1051,
+        SL = 1060,
+        SV = 1053,
+        TH = 1054,
+        TR = 1055,
+        UK = 1058,
+        VI = 1066,
+        ID = 1057,
+        RO = 1048,
+        HR = 1050,
+        NO = 1044
+    }
+}

@@ -1,0 +1,438 @@
+// Stand-in for the Outlook host: a plain in-memory Outlook application (accounts with their
+// folders of mail, COM add-ins, UI language, one explorer, the active inspector) that loads a
+// COM add-in the way Outlook does, so the add-in's code runs without Outlook.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Extensibility;
+using Microsoft.Office.Core;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace OutlookStandIn
+{
+    public class OutlookHost : Outlook.Application
+    {
+        private readonly HostCOMAddIns comAddIns = new HostCOMAddIns();
+        private readonly List<HostMailItem> displayedItems = new List<HostMailItem>();
+        private HostCOMAddIn loadedEntry;
+
+        public OutlookHost()
+        {
+            Session = new HostNameSpace(this);
+            Explorer = new HostExplorer();
+            LanguageSettings = new HostLanguageSettings(this);
+            TaskPaneFactory = new HostCTPFactory();
+            UILanguageID = 1033;
+        }
+
+        public HostAccounts AccountList { get; } = new HostAccounts();
+        public int UILanguageID { get; set; }
+        public HostExplorer Explorer { get; }
+        public HostInspector ShownInspector { get; private set; }
+        public HostCTPFactory TaskPaneFactory { get; }
+        public HostRibbon Ribbon { get; private set; }
+        public object LoadedAddIn { get; private set; }
+
+        public COMAddIns COMAddIns => comAddIns;
+        public Outlook.NameSpace Session { get; }
+        public LanguageSettings LanguageSettings { get; }
+
+        public event Outlook.ApplicationEvents_11_ItemSendEventHandler ItemSend;
+
+        public object ActiveWindow()
+        {
+            return (object)ShownInspector ?? Explorer;
+        }
+
+        public Outlook.Explorer ActiveExplorer()
+        {
+            return Explorer;
+        }
+
+        public Outlook.Inspector ActiveInspector()
+        {
+            return ShownInspector;
+        }
+
+        public Outlook.NameSpace GetNamespace(string Type)
+        {
+            if (Type != "MAPI")
+            {
+                throw new ArgumentException("Unknown namespace type: " + Type);
+            }
+            return Session;
+        }
+
+        public HostAccount AddAccount(string displayName, string smtpAddress)
+        {
+            var account = new HostAccount(this, displayName, smtpAddress);
+            AccountList.Add(account);
+            return account;
+        }
+
+        public HostCOMAddIn AddCOMAddIn(string progId, object addInObject)
+        {
+            return comAddIns.Add(progId, addInObject);
+        }
+
+        // raises ItemSend for the item and returns the Cancel flag the handlers left
+        public bool RaiseItemSend(object item)
+        {
+            bool cancel = false;
+            ItemSend?.Invoke(item, ref cancel);
+            return cancel;
+        }
+
+        // sends a mail as Outlook does: ItemSend first; unless cancelled the mail becomes sent
+        // mail of its account (the first account when none is set) and its inspector closes
+        public bool Send(HostMailItem mail)
+        {
+            if (RaiseItemSend(mail))
+            {
+                return false;
+            }
+            var account = mail.SendUsingAccount as HostAccount ?? AccountList.Cast<HostAccount>().First();
+            mail.SendUsingAccount = account;
+            mail.SenderName = account.DisplayName;
+            mail.SenderEmailAddress = account.SmtpAddress;
+            mail.Sent = true;
+            mail.SentOn = mail.ReceivedTime = DateTime.Now;
+            account.SentMail.Add(mail);
+            displayedItems.Remove(mail);
+            if (ShownInspector != null && ShownInspector.CurrentItem == mail)
+            {
+                ShownInspector = null;
+            }
+            return true;
+        }
+
+        public void CloseInspector()
+        {
+            ShownInspector = null;
+        }
+
+        internal void ShowInspector(HostInspector inspector)
+        {
+            if (!displayedItems.Contains(inspector.Mail))
+            {
+                displayedItems.Add(inspector.Mail);
+            }
+            ShownInspector = inspector;
+        }
+
+        internal HostMailItem FindItem(string entryId)
+        {
+            foreach (HostAccount account in AccountList)
+            {
+                foreach (HostFolder folder in account.Folders)
+                {
+                    foreach (object item in folder.Items)
+                    {
+                        if (item is HostMailItem mail && mail.EntryID == entryId)
+                        {
+                            return mail;
+                        }
+                    }
+                }
+            }
+            return displayedItems.FirstOrDefault(m => m.EntryID == entryId);
+        }
+
+        // what Outlook does with a COM add-in at start
+        public void LoadAddIn(object addIn, string progId)
+        {
+            var extensibility = addIn as IDTExtensibility2;
+            if (extensibility == null)
+            {
+                throw new ArgumentException("A COM add-in must implement IDTExtensibility2.", nameof(addIn));
+            }
+            LoadedAddIn = addIn;
+            loadedEntry = comAddIns.Add(progId, addIn);
+            Array custom = new object[0];
+            extensibility.OnConnection(this, ext_ConnectMode.ext_cm_Startup, loadedEntry, ref custom);
+            if (addIn is ICustomTaskPaneConsumer consumer)
+            {
+                consumer.CTPFactoryAvailable(TaskPaneFactory);
+            }
+            if (addIn is IRibbonExtensibility ribbonExtensibility)
+            {
+                string customUI = ribbonExtensibility.GetCustomUI("Microsoft.Outlook.Explorer");
+                if (!string.IsNullOrEmpty(customUI))
+                {
+                    Ribbon = new HostRibbon(this, addIn, customUI);
+                }
+            }
+            extensibility.OnStartupComplete(ref custom);
+        }
+
+        public void UnloadAddIn()
+        {
+            var extensibility = LoadedAddIn as IDTExtensibility2;
+            if (extensibility == null)
+            {
+                return;
+            }
+            Array custom = new object[0];
+            extensibility.OnBeginShutdown(ref custom);
+            extensibility.OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
+            loadedEntry.Connect = false;
+            LoadedAddIn = null;
+            Ribbon = null;
+        }
+    }
+
+    public class HostNameSpace : Outlook.NameSpace
+    {
+        private readonly OutlookHost host;
+
+        internal HostNameSpace(OutlookHost host)
+        {
+            this.host = host;
+        }
+
+        public Outlook.Accounts Accounts => host.AccountList;
+
+        public object GetItemFromID(string EntryIDItem, object EntryIDStore = null)
+        {
+            var item = host.FindItem(EntryIDItem);
+            if (item == null)
+            {
+                throw new ArgumentException("The item with EntryID " + EntryIDItem + " could not be found.");
+            }
+            return item;
+        }
+    }
+
+    public class HostAccounts : Outlook.Accounts
+    {
+        private readonly List<HostAccount> accounts = new List<HostAccount>();
+
+        public int Count => accounts.Count;
+
+        internal void Add(HostAccount account)
+        {
+            accounts.Add(account);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return accounts.GetEnumerator();
+        }
+    }
+
+    public class HostAccount : Outlook.Account
+    {
+        private readonly OutlookHost host;
+        private readonly HostStore store = new HostStore();
+
+        internal HostAccount(OutlookHost host, string displayName, string smtpAddress)
+        {
+            this.host = host;
+            DisplayName = displayName;
+            SmtpAddress = smtpAddress;
+        }
+
+        public string SmtpAddress { get; }
+        public string DisplayName { get; }
+        public Outlook.Store DeliveryStore => store;
+        public IEnumerable<HostFolder> Folders => store.Folders;
+        public HostFolder SentMail => store.Folder(Outlook.OlDefaultFolders.olFolderSentMail);
+        public HostFolder Inbox => store.Folder(Outlook.OlDefaultFolders.olFolderInbox);
+
+        // a mail this account sent (SentOn = ReceivedTime = sentOn), put in its Sent Mail folder
+        public HostMailItem AddSentMail(string subject, string body, DateTime sentOn, string toName, string toAddress)
+        {
+            var mail = new HostMailItem(host)
+            {
+                Subject = subject,
+                Body = body,
+                SenderName = DisplayName,
+                SenderEmailAddress = SmtpAddress,
+                Sent = true,
+                SentOn = sentOn,
+                ReceivedTime = sentOn,
+                SendUsingAccount = this
+            };
+            mail.AddRecipient(toName, toAddress);
+            SentMail.Add(mail);
+            return mail;
+        }
+
+        // a mail this account received, put in its Inbox
+        public HostMailItem AddInboxMail(string senderName, string senderAddress, string subject, string body, DateTime receivedTime)
+        {
+            var mail = new HostMailItem(host)
+            {
+                Subject = subject,
+                Body = body,
+                SenderName = senderName,
+                SenderEmailAddress = senderAddress,
+                Sent = true,
+                SentOn = receivedTime,
+                ReceivedTime = receivedTime,
+                SendUsingAccount = this
+            };
+            mail.AddRecipient(DisplayName, SmtpAddress);
+            Inbox.Add(mail);
+            return mail;
+        }
+    }
+
+    public class HostStore : Outlook.Store
+    {
+        private readonly Dictionary<Outlook.OlDefaultFolders, HostFolder> folders = new Dictionary<Outlook.OlDefaultFolders, HostFolder>();
+
+        public IEnumerable<HostFolder> Folders => folders.Values;
+
+        public Outlook.MAPIFolder GetDefaultFolder(Outlook.OlDefaultFolders FolderType)
+        {
+            return Folder(FolderType);
+        }
+
+        public HostFolder Folder(Outlook.OlDefaultFolders folderType)
+        {
+            HostFolder folder;
+            if (!folders.TryGetValue(folderType, out folder))
+            {
+                folder = new HostFolder();
+                folders[folderType] = folder;
+            }
+            return folder;
+        }
+    }
+
+    public class HostFolder : Outlook.MAPIFolder
+    {
+        private readonly HostItems items = new HostItems();
+
+        public Outlook.Items Items => items;
+
+        public void Add(object item)
+        {
+            items.Add(item);
+        }
+    }
+
+    public class HostItems : Outlook.Items
+    {
+        private List<object> items = new List<object>();
+
+        public int Count => items.Count;
+
+        public dynamic this[object Index]
+        {
+            get
+            {
+                int index = Convert.ToInt32(Index);
+                if (index < 1 || index > items.Count)
+                {
+                    throw new IndexOutOfRangeException("Array index out of bounds.");
+                }
+                return items[index - 1];
+            }
+        }
+
+        internal void Add(object item)
+        {
+            items.Add(item);
+        }
+
+        // sorts by "[ReceivedTime]" or "[SentOn]", descending when Descending is true (stable)
+        public void Sort(string Property, object Descending)
+        {
+            Func<object, DateTime> key;
+            switch (Property)
+            {
+                case "[ReceivedTime]":
+                    key = item => ((Outlook.MailItem)item).ReceivedTime;
+                    break;
+                case "[SentOn]":
+                    key = item => ((Outlook.MailItem)item).SentOn;
+                    break;
+                default:
+                    throw new ArgumentException("The property \"" + Property + "\" cannot be sorted on.");
+            }
+            items = true.Equals(Descending)
+                ? items.OrderByDescending(key).ToList()
+                : items.OrderBy(key).ToList();
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return items.GetEnumerator();
+        }
+    }
+
+    public class HostLanguageSettings : LanguageSettings
+    {
+        private readonly OutlookHost host;
+
+        internal HostLanguageSettings(OutlookHost host)
+        {
+            this.host = host;
+        }
+
+        public int get_LanguageID(MsoAppLanguageID Id)
+        {
+            return host.UILanguageID;
+        }
+    }
+
+    public class HostCOMAddIns : COMAddIns
+    {
+        private readonly List<HostCOMAddIn> addIns = new List<HostCOMAddIn>();
+
+        public int Count => addIns.Count;
+
+        internal HostCOMAddIn Add(string progId, object addInObject)
+        {
+            var entry = addIns.FirstOrDefault(a => a.ProgId == progId);
+            if (entry == null)
+            {
+                entry = new HostCOMAddIn(progId);
+                addIns.Add(entry);
+            }
+            entry.Object = addInObject;
+            entry.Connect = true;
+            return entry;
+        }
+
+        public COMAddIn Item(object Index)
+        {
+            HostCOMAddIn entry = null;
+            if (Index is string progId)
+            {
+                entry = addIns.FirstOrDefault(a => a.ProgId == progId);
+            }
+            else if (Index is int position && position >= 1 && position <= addIns.Count)
+            {
+                entry = addIns[position - 1];
+            }
+            if (entry == null)
+            {
+                throw new ArgumentException("The COM add-in " + Index + " is not registered.");
+            }
+            return entry;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return addIns.GetEnumerator();
+        }
+    }
+
+    public class HostCOMAddIn : COMAddIn
+    {
+        internal HostCOMAddIn(string progId)
+        {
+            ProgId = progId;
+            Description = progId;
+        }
+
+        public string ProgId { get; }
+        public string Description { get; set; }
+        public bool Connect { get; set; }
+        public object Object { get; set; }
+    }
+}
