@@ -17,6 +17,7 @@ namespace ZenveRo.Views
         {
             InitializeComponent();
             Feature = RibbonHelper.RibbonFeature.BtnKnowledgeUpload;
+            ConfigControlSkipList.Add(PreviewBox);
             DataContextViewModel = new KnowledgeUploadViewModel();
             this.DataContext = DataContextViewModel;
             ShowWindow = true;
