@@ -243,24 +243,17 @@ namespace OutlookStandIn
         // a mail this account sent (SentOn = ReceivedTime = sentOn), put in its Sent Mail folder
         public HostMailItem AddSentMail(string subject, string body, DateTime sentOn, string toName, string toAddress)
         {
-            var mail = new HostMailItem(host)
-            {
-                Subject = subject,
-                Body = body,
-                SenderName = DisplayName,
-                SenderEmailAddress = SmtpAddress,
-                Sent = true,
-                SentOn = sentOn,
-                ReceivedTime = sentOn,
-                SendUsingAccount = this
-            };
-            mail.AddRecipient(toName, toAddress);
-            SentMail.Add(mail);
-            return mail;
+            return AddMail(SentMail, subject, body, DisplayName, SmtpAddress, sentOn, toName, toAddress);
         }
 
         // a mail this account received, put in its Inbox
         public HostMailItem AddInboxMail(string senderName, string senderAddress, string subject, string body, DateTime receivedTime)
+        {
+            return AddMail(Inbox, subject, body, senderName, senderAddress, receivedTime, DisplayName, SmtpAddress);
+        }
+
+        private HostMailItem AddMail(HostFolder folder, string subject, string body, string senderName, string senderAddress,
+            DateTime time, string toName, string toAddress)
         {
             var mail = new HostMailItem(host)
             {
@@ -269,12 +262,12 @@ namespace OutlookStandIn
                 SenderName = senderName,
                 SenderEmailAddress = senderAddress,
                 Sent = true,
-                SentOn = receivedTime,
-                ReceivedTime = receivedTime,
+                SentOn = time,
+                ReceivedTime = time,
                 SendUsingAccount = this
             };
-            mail.AddRecipient(DisplayName, SmtpAddress);
-            Inbox.Add(mail);
+            mail.AddRecipient(toName, toAddress);
+            folder.Add(mail);
             return mail;
         }
     }
@@ -320,17 +313,17 @@ namespace OutlookStandIn
 
         public int Count => items.Count;
 
-        public dynamic this[object Index]
+        public dynamic this[object Index] => ItemAt(items, Index);
+
+        // the item at a 1-based index, as Outlook's collections count
+        internal static object ItemAt(List<object> list, object index)
         {
-            get
+            int position = Convert.ToInt32(index);
+            if (position < 1 || position > list.Count)
             {
-                int index = Convert.ToInt32(Index);
-                if (index < 1 || index > items.Count)
-                {
-                    throw new IndexOutOfRangeException("Array index out of bounds.");
-                }
-                return items[index - 1];
+                throw new IndexOutOfRangeException("Array index out of bounds.");
             }
+            return list[position - 1];
         }
 
         internal void Add(object item)

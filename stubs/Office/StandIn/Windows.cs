@@ -38,18 +38,7 @@ namespace OutlookStandIn
 
         public int Count => items.Count;
 
-        public object this[object Index]
-        {
-            get
-            {
-                int index = Convert.ToInt32(Index);
-                if (index < 1 || index > items.Count)
-                {
-                    throw new IndexOutOfRangeException("Array index out of bounds.");
-                }
-                return items[index - 1];
-            }
-        }
+        public object this[object Index] => HostItems.ItemAt(items, Index);
 
         internal void Set(IEnumerable<object> newItems)
         {
