@@ -201,7 +201,7 @@ namespace ZenveRo
         {
             try
             {
-                if (!await AISettingViewModel.CheckAIConfigurationInitialize())
+                if (aControl.Id != RibbonFeature.BtnAIConfiguration.ToString() && !await AISettingViewModel.CheckAIConfigurationInitialize())
                 {
                     return;
                 }

@@ -333,7 +333,6 @@ namespace ZenveRo.Views
         private void ProgressController_Canceled(object sender, EventArgs e)
         {
             ProgressArgsData.AlreadyCancel = true;
-            CloseProgressHandler();
         }
 
         public async Task CloseProgressHandler()

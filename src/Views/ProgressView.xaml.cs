@@ -53,7 +53,6 @@ namespace ZenveRo.Views
         private void BtnCancel_Click(object sender, RoutedEventArgs e)
         {
             this.ProgressArgsData.AlreadyCancel = true;
-            GlobalHelper.CurrentWindow.CloseProgressHandler();
         }
     }
 }

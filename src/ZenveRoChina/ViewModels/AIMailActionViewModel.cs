@@ -101,6 +101,7 @@ namespace ZenveRo.ViewModels
         }
         private bool _RunChat;
         private bool _ChatEnabled = true;
+        private bool _IsAutoReplyEnabled = true;
         private string _AnswerValue;
         private string _RoundRightLabel = string.Empty;
         private bool _AnimationActive;
@@ -155,6 +156,15 @@ namespace ZenveRo.ViewModels
             set
             {
                 Set(ref _ChatEnabled, value);
+            }
+        }
+
+        public bool IsAutoReplyEnabled
+        {
+            get => _IsAutoReplyEnabled;
+            set
+            {
+                Set(ref _IsAutoReplyEnabled, value);
             }
         }
 
@@ -798,7 +808,7 @@ namespace ZenveRo.ViewModels
                 var actionNameJson = GetCurrentActionName();
                 SaveHistoryActionDetails(actionNameJson, aEntryID, aCurrentMessage, aPrefixMessage, aHistoryMessageList);
 
-                if (Action.Type == ActionViewModel.AIActionType.Reply)
+                if (Action.Type == ActionViewModel.AIActionType.Reply && IsAutoReplyEnabled)
                 {
                     var outlookMailItem = GlobalHelper.CurrentOutlook.GetCurrentMailItem();
                     dynamic outlookItem = GlobalHelper.CurrentOutlook.OutlookNamespace.GetItemFromID(aEntryID);
