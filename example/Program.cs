@@ -19,11 +19,11 @@ namespace ZenveRo.Example
             var outlook = new OutlookHost();
             HostAccount work = outlook.AddAccount("Work", "me@work.example");
             work.AddSentMail("Budget meeting", "Hi Anna,\r\n\r\nFriday at 10 works for me. I will bring the figures.\r\n\r\nBest,\r\nMe",
-                DateTime.Now.AddDays(-3), "Anna", "anna@work.example");
+                DateTime.Now.AddDays(-3), "Anna");
             work.AddSentMail("Offer", "Dear Mr. Lee,\r\n\r\nPlease find our offer attached.\r\n\r\nKind regards,\r\nMe",
-                DateTime.Now.AddDays(-10), "Mr. Lee", "lee@client.example");
+                DateTime.Now.AddDays(-10), "Mr. Lee");
             HostAccount home = outlook.AddAccount("Home", "me@home.example");
-            home.AddSentMail("Dinner", "See you at seven!", DateTime.Now.AddDays(-1), "Sam", "sam@home.example");
+            home.AddSentMail("Dinner", "See you at seven!", DateTime.Now.AddDays(-1), "Sam");
             HostMailItem question = work.AddInboxMail("Anna", "anna@work.example", "Budget figures",
                 "Hi,\r\n\r\ncould you send me the budget figures before Friday?\r\n\r\nThanks,\r\nAnna", DateTime.Now);
             outlook.Explorer.SetSelection(question);

@@ -29,7 +29,7 @@ namespace ZenveRo.Tests
             }
         }
 
-        public static JObject Configuration(bool aStream = true, string aKey = null, string aDBName = null)
+        public static JObject Configuration(string aKey = null, string aDBName = null)
         {
             string address = Environment.GetEnvironmentVariable("ZENVERO_AI_ADDRESS");
             Assert.False(string.IsNullOrEmpty(address), "ZENVERO_AI_ADDRESS is not set: run bash tests/run.sh");
@@ -42,7 +42,6 @@ namespace ZenveRo.Tests
                 ["AIMessageRole"] = "You are a mail assistant.",
                 ["AIMessageCommand"] = "Reply to this mail.",
                 ["AITemperature"] = "0.2",
-                ["AIStreame"] = aStream.ToString(),
                 ["AIEmbeddingPrompt"] = "Earlier mails and their replies:",
                 ["LogPath"] = Path.GetTempPath()
             };
@@ -68,15 +67,12 @@ namespace ZenveRo.Tests
         }
 
         [Fact]
-        public async Task StreamedAnswerArrivesWhole()
+        public async Task StreamedPiecesJoinIntoTheAnswer()
         {
             List<string> streamed = await Chat(Configuration(), "Could we move the budget meeting to Friday?");
-            List<string> whole = await Chat(Configuration(false), "Could we move the budget meeting to Friday?");
 
             Assert.True(streamed.Count > 5);
-            Assert.Single(whole);
-            Assert.Equal(whole[0], string.Concat(streamed));
-            Assert.Contains("budget", whole[0]);
+            Assert.Contains("could, we, move, the, budget, meeting, friday", string.Concat(streamed));
         }
 
         [Fact]

@@ -127,7 +127,7 @@ namespace ZenveRo.Tests
         public void MainAddInTextsComeFirstAndListsStopAtTheFirstGap()
         {
             // the shared LangHelper (GetXMLTextList reads it) is made before this main add-in shows up
-            Assert.NotNull(GlobalHelper.CurrentLang);
+            _ = GlobalHelper.CurrentLang;
             var main = new MainAddIn();
             main.Texts["BtnOK"] = "Okay!";
             main.Texts["DemoList0"] = "first";

@@ -28,7 +28,7 @@ namespace ZenveRo.Tests
             var account = host.AddAccount("Ann", "ann@example.com");
             foreach (var days in aDaysAgo)
             {
-                account.AddSentMail("Sent " + days + " days ago", "body", Today.AddDays(-days), "Bob", "bob@example.com");
+                account.AddSentMail("Sent " + days + " days ago", "body", Today.AddDays(-days), "Bob");
             }
             Items items = account.DeliveryStore.GetDefaultFolder(OlDefaultFolders.olFolderSentMail).Items;
             items.Sort("[ReceivedTime]", true);
@@ -90,7 +90,10 @@ namespace ZenveRo.Tests
             aViewModel.FilterEmailFromSentOn(aStartDate);
             Assert.Same(closed.Task, await Task.WhenAny(closed.Task, Task.Delay(10000)));
             // the filter's last step, after closing its progress
-            await Task.Delay(200);
+            for (var i = 0; i < 1000 && !UploadMailModel.AllowChecked; i++)
+            {
+                await Task.Delay(10);
+            }
         }
 
         [Fact]

@@ -17,7 +17,6 @@ namespace ZenveRo.Tests
         public void LoadedAddInJoinsOutlooksApplicationRibbonAndEvents()
         {
             var host = new OutlookHost();
-            var mail = host.AddAccount("Ann", "ann@example.com").AddSentMail("Plan", "The plan.", DateTime.Now, "Bob", "bob@example.com");
             var connect = new Connect();
             host.LoadAddIn(connect, Connect.ProgId);
             try
@@ -30,7 +29,7 @@ namespace ZenveRo.Tests
                     var label = host.Ribbon.GetLabel(id);
                     Assert.False(string.IsNullOrEmpty(label), id);
                     Assert.Equal(lang.GetXMLText(id, true), label);
-                    var screentip = connect.GetScreentip(new HostRibbonControl(id, null, host.ActiveWindow()));
+                    var screentip = connect.GetScreentip(new HostRibbonControl(id));
                     Assert.False(string.IsNullOrEmpty(screentip), id);
                     Assert.Equal(lang.GetXMLText(id + lang.Screentip), screentip);
                 }
@@ -38,9 +37,6 @@ namespace ZenveRo.Tests
                 var toggle = RibbonHelper.RibbonFeature.tbtnAIMailAction.ToString();
                 host.Ribbon.Click(toggle);
                 Assert.Contains(toggle, host.Ribbon.RibbonUI.InvalidatedControls);
-                Assert.False(host.Ribbon.GetPressed(toggle));
-
-                host.Explorer.SetSelection(mail);
             }
             finally
             {

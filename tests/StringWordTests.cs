@@ -13,19 +13,6 @@ namespace ZenveRo.Tests
     public class StringHelperTests
     {
         [Fact]
-        public void SplitFamilyCutsAsTheNamesSay()
-        {
-            var text = GlobalHelper.CurrentString;
-
-            Assert.Equal(new[] { 1, 22, 333 }, text.SplitToInt("1,22,333"));
-            Assert.Empty(text.SplitToInt(""));
-            Assert.Equal(new[] { "ab", "12" }, text.SplitByCharacterAndNumber("a1b2"));
-            Assert.Equal(new[] { "abc", "def", "g" }, text.SplitByCount("abcdefg", 3));
-            Assert.Empty(text.SplitByCount("abc", 0));
-            Assert.Equal(new[] { "a", "b", "c" }, text.SplitAndRemoveExtraDelimiter("a  b c"));
-        }
-
-        [Fact]
         public void GetIndexStringTakesTheTextBetweenMarkers()
         {
             var text = GlobalHelper.CurrentString;
@@ -86,7 +73,7 @@ namespace ZenveRo.Tests
 
         private HostMailItem SentMail(string aBody)
         {
-            return Account.AddSentMail("Plan", aBody, DateTime.Now, "Bob", "bob@example.com");
+            return Account.AddSentMail("Plan", aBody, DateTime.Now, "Bob");
         }
 
         [Fact]

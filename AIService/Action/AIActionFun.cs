@@ -70,20 +70,10 @@ namespace AIService.Action
                     ["model"] = Configuration.Model,
                     ["messages"] = messages,
                     ["temperature"] = Configuration.Temperature,
-                    ["stream"] = Configuration.Stream
+                    ["stream"] = true
                 };
-                using (HttpResponseMessage response = await Post("/chat/completions", body, Configuration.Stream))
+                using (HttpResponseMessage response = await Post("/chat/completions", body, true))
                 {
-                    if (!Configuration.Stream)
-                    {
-                        JObject answer = JObject.Parse(await response.Content.ReadAsStringAsync());
-                        if (!aStop())
-                        {
-                            aReceived(answer.SelectToken("choices[0].message.content")?.ToString() ?? string.Empty);
-                        }
-                        return result;
-                    }
-
                     using (var reader = new StreamReader(await response.Content.ReadAsStreamAsync(), Encoding.UTF8))
                     {
                         string line;

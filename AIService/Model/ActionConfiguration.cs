@@ -10,14 +10,12 @@ namespace AIService.Model
     /// </summary>
     public class ActionConfiguration
     {
-        public string ServiceType { get; set; }
         public string Key { get; set; }
         public string Address { get; set; }
         public string Model { get; set; }
         public string Role { get; set; }
         public string Command { get; set; }
         public double Temperature { get; set; } = 0.2;
-        public bool Stream { get; set; } = true;
         public string EmbeddingDBName { get; set; }
         public string EmbeddingPrompt { get; set; }
         public string LogPath { get; set; }
@@ -29,7 +27,6 @@ namespace AIService.Model
 
         public ActionConfiguration(JObject aJson)
         {
-            ServiceType = Text(aJson, "AIServiceType");
             Key = Text(aJson, "AIKey");
             Address = Text(aJson, "AIAddress").TrimEnd('/');
             Model = Text(aJson, "AIModel");
@@ -38,10 +35,6 @@ namespace AIService.Model
             if (double.TryParse(Text(aJson, "AITemperature"), NumberStyles.Float, CultureInfo.InvariantCulture, out double temperature))
             {
                 Temperature = temperature;
-            }
-            if (bool.TryParse(Text(aJson, "AIStreame"), out bool stream))
-            {
-                Stream = stream;
             }
             EmbeddingDBName = Text(aJson, "AIEmbeddingDBName");
             EmbeddingPrompt = Text(aJson, "AIEmbeddingPrompt");

@@ -1,5 +1,5 @@
-// Stand-in for the OpenAI-style AI service (the real one can't be reached here): chat completions,
-// streamed (SSE) or not, and embeddings, all computed from the request's own text; a wrong or
+// Stand-in for the OpenAI-style AI service (the real one can't be reached here): streamed (SSE)
+// chat completions and embeddings, all computed from the request's own text; a wrong or
 // missing API key gets 401. Usage: dotnet AIServer.dll PORT API_KEY
 using System;
 using System.Collections.Generic;
@@ -97,13 +97,6 @@ namespace AIServer
                 : $"Thank you for your message about {string.Join(" ", words.Take(3))}. "
                   + $"You wrote {Words(last).Count()} words: {string.Join(", ", words.Take(12))}. "
                   + $"I read {messages.Count} messages.";
-
-            if (aRequest["stream"]?.GetValue<bool>() != true)
-            {
-                var message = new JsonObject { ["role"] = "assistant", ["content"] = answer };
-                await Json(aResponse, 200, new JsonObject { ["choices"] = new JsonArray(new JsonObject { ["index"] = 0, ["message"] = message, ["finish_reason"] = "stop" }) });
-                return;
-            }
 
             aResponse.ContentType = "text/event-stream";
             aResponse.SendChunked = true;

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Windows;
+using System.Windows.Documents;
 
 namespace GongSolutions.Wpf.DragDrop
 {
@@ -13,12 +14,9 @@ namespace GongSolutions.Wpf.DragDrop
 
     public interface IDropInfo
     {
-        /// <summary>The dragged item (or the raw data when it did not come from an IsDragSource control).</summary>
+        /// <summary>The dragged item.</summary>
         object Data { get; }
-        /// <summary>The item under the mouse, or null when not over an item.</summary>
-        object TargetItem { get; }
-        /// <summary>Where the dragged item would be inserted in the target's items: TargetItem's index, plus one over
-        /// the lower half of TargetItem; the item count when not over an item.</summary>
+        /// <summary>Where the dragged item would be inserted in the target's items.</summary>
         int InsertIndex { get; }
         /// <summary>The target's ItemsSource (its Items when no ItemsSource is set).</summary>
         IEnumerable TargetCollection { get; }
@@ -32,18 +30,7 @@ namespace GongSolutions.Wpf.DragDrop
     {
         public static Type Insert
         {
-            get { return typeof(DropTargetInsertAdorner); }
+            get { return typeof(Adorner); }
         }
-    }
-
-    internal class DropInfo : IDropInfo
-    {
-        public object Data { get; set; }
-        public object TargetItem { get; set; }
-        public int InsertIndex { get; set; }
-        public IEnumerable TargetCollection { get; set; }
-        public DragDropEffects Effects { get; set; }
-        public Type DropTargetAdorner { get; set; }
-        internal bool InsertAfterTarget { get; set; }
     }
 }

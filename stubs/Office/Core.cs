@@ -1,22 +1,16 @@
 // Stand-in for the Office core interop assembly (office.dll, Microsoft.Office.Core): only the
 // interfaces, delegates and enums the add-in calls, written from its callers.
-using System.Collections;
-
 namespace Microsoft.Office.Core
 {
     public enum MsoAppLanguageID
     {
-        msoLanguageIDInstall = 1,
-        msoLanguageIDUI = 2,
-        msoLanguageIDHelp = 3
+        msoLanguageIDUI = 2
     }
 
     public enum MsoCTPDockPosition
     {
         msoCTPDockPositionLeft = 0,
-        msoCTPDockPositionTop = 1,
         msoCTPDockPositionRight = 2,
-        msoCTPDockPositionBottom = 3,
         msoCTPDockPositionFloating = 4
     }
 
@@ -24,19 +18,15 @@ namespace Microsoft.Office.Core
 
     public delegate void CustomTaskPaneEvents_DockPositionStateChangeEventHandler(CustomTaskPane CustomTaskPaneInst);
 
-    public interface COMAddIns : IEnumerable
+    public interface COMAddIns
     {
-        int Count { get; }
-        // by ProgId (or 1-based position); ArgumentException when there is none
+        // by ProgId; ArgumentException when there is none
         COMAddIn Item(object Index);
     }
 
     public interface COMAddIn
     {
-        string ProgId { get; }
-        string Description { get; set; }
-        bool Connect { get; set; }
-        object Object { get; set; }
+        object Object { get; }
     }
 
     public interface LanguageSettings
@@ -46,12 +36,10 @@ namespace Microsoft.Office.Core
 
     public interface CustomTaskPane
     {
-        string Title { get; }
         object ContentControl { get; }
         bool Visible { get; set; }
         int Width { get; set; }
-        int Height { get; set; }
-        MsoCTPDockPosition DockPosition { get; set; }
+        MsoCTPDockPosition DockPosition { get; }
         event CustomTaskPaneEvents_VisibleStateChangeEventHandler VisibleStateChange;
         event CustomTaskPaneEvents_DockPositionStateChangeEventHandler DockPositionStateChange;
         void Delete();
@@ -81,7 +69,5 @@ namespace Microsoft.Office.Core
     public interface IRibbonControl
     {
         string Id { get; }
-        object Context { get; }
-        string Tag { get; }
     }
 }

@@ -11,8 +11,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public enum OlDefaultFolders
     {
-        olFolderDeletedItems = 3,
-        olFolderOutbox = 4,
         olFolderSentMail = 5,
         olFolderInbox = 6
     }
@@ -20,11 +18,9 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Application
     {
         Microsoft.Office.Core.COMAddIns COMAddIns { get; }
-        NameSpace Session { get; }
         Microsoft.Office.Core.LanguageSettings LanguageSettings { get; }
         object ActiveWindow();
         Explorer ActiveExplorer();
-        Inspector ActiveInspector();
         NameSpace GetNamespace(string Type);
         event ApplicationEvents_11_ItemSendEventHandler ItemSend;
     }
@@ -37,13 +33,11 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Accounts : IEnumerable
     {
-        int Count { get; }
     }
 
     public interface Account
     {
         string SmtpAddress { get; }
-        string DisplayName { get; }
         Store DeliveryStore { get; }
     }
 
@@ -67,8 +61,8 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface MailItem
     {
-        string Body { get; set; }
-        string Subject { get; set; }
+        string Body { get; }
+        string Subject { get; }
         string SenderName { get; }
         string SenderEmailAddress { get; }
         string EntryID { get; }
@@ -76,7 +70,7 @@ namespace Microsoft.Office.Interop.Outlook
         DateTime ReceivedTime { get; }
         bool Sent { get; }
         Recipients Recipients { get; }
-        Account SendUsingAccount { get; set; }
+        Account SendUsingAccount { get; }
         Inspector GetInspector { get; }
         MailItem Reply();
         void Display(object Modal = null);
@@ -84,13 +78,11 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Recipients : IEnumerable
     {
-        int Count { get; }
     }
 
     public interface Recipient
     {
         string Name { get; }
-        string Address { get; }
     }
 
     public interface Explorer
@@ -99,7 +91,7 @@ namespace Microsoft.Office.Interop.Outlook
         event ExplorerEvents_10_SelectionChangeEventHandler SelectionChange;
     }
 
-    public interface Selection : IEnumerable
+    public interface Selection
     {
         int Count { get; }
         // 1-based

@@ -4,7 +4,6 @@ namespace Microsoft.Office.Interop.Word
 {
     public enum WdPasteDataType
     {
-        wdPasteText = 2,
         wdPasteHTML = 10
     }
 
@@ -21,14 +20,13 @@ namespace Microsoft.Office.Interop.Word
 
     public interface Range
     {
-        string Text { get; set; }
+        string Text { get; }
     }
 
     public interface Selection
     {
-        string Text { get; set; }
-        int Start { get; set; }
-        int End { get; set; }
+        string Text { get; }
+        int Start { get; }
         void TypeText(string Text);
         void SetRange(int Start, int End);
         void Copy();

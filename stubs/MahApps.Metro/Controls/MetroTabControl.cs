@@ -6,15 +6,6 @@ namespace MahApps.Metro.Controls
 {
     public class MetroTabControl : TabControl
     {
-        protected override DependencyObject GetContainerForItemOverride()
-        {
-            return new MetroTabItem();
-        }
-
-        protected override bool IsItemItsOwnContainerOverride(object item)
-        {
-            return item is TabItem;
-        }
     }
 
     public class MetroTabItem : TabItem

@@ -44,7 +44,6 @@ namespace MahApps.Metro.Controls.Dialogs
             }
             _window.Content = panel;
             _window.Closing += Window_Closing;
-            _window.Closed += (s, e) => IsOpen = false;
 
             if (_owner != null)
             {
@@ -53,12 +52,9 @@ namespace MahApps.Metro.Controls.Dialogs
                 _owner.Closing += Owner_Closing;
             }
             _window.Show();
-            IsOpen = true;
         }
 
         public event EventHandler Canceled;
-
-        public bool IsOpen { get; private set; }
 
         public double Minimum
         {
@@ -95,11 +91,10 @@ namespace MahApps.Metro.Controls.Dialogs
         {
             _window.Dispatcher.Invoke(() =>
             {
-                if (!IsOpen)
+                if (_closeAllowed)
                 {
                     return;
                 }
-                IsOpen = false;
                 _closeAllowed = true;
                 if (_owner != null)
                 {

@@ -50,9 +50,9 @@ namespace OutlookStandIn
             }
         }
 
-        public void AddRecipient(string name, string address)
+        public void AddRecipient(string name)
         {
-            recipients.Add(name, address);
+            recipients.Add(new HostRecipient(name));
         }
 
         // a new unsent mail to this mail's sender, with an empty body
@@ -63,7 +63,7 @@ namespace OutlookStandIn
                 Subject = "RE: " + Subject,
                 SendUsingAccount = SendUsingAccount
             };
-            reply.AddRecipient(SenderName, SenderEmailAddress);
+            reply.AddRecipient(SenderName);
             return reply;
         }
 
@@ -78,13 +78,9 @@ namespace OutlookStandIn
     {
         private readonly List<HostRecipient> recipients = new List<HostRecipient>();
 
-        public int Count => recipients.Count;
-
-        public HostRecipient Add(string name, string address)
+        internal void Add(HostRecipient recipient)
         {
-            var recipient = new HostRecipient(name, address);
             recipients.Add(recipient);
-            return recipient;
         }
 
         public IEnumerator GetEnumerator()
@@ -95,13 +91,11 @@ namespace OutlookStandIn
 
     public class HostRecipient : Outlook.Recipient
     {
-        public HostRecipient(string name, string address)
+        public HostRecipient(string name)
         {
             Name = name;
-            Address = address;
         }
 
         public string Name { get; }
-        public string Address { get; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Outlook host: a plain in-memory Outlook application (accounts with their
-// folders of mail, COM add-ins, UI language, one explorer, the active inspector) that loads a
+// folders of mail, COM add-ins, UI language, one explorer, the shown inspector) that loads a
 // COM add-in the way Outlook does, so the add-in's code runs without Outlook.
 using System;
 using System.Collections;
@@ -15,11 +15,12 @@ namespace OutlookStandIn
     {
         private readonly HostCOMAddIns comAddIns = new HostCOMAddIns();
         private readonly List<HostMailItem> displayedItems = new List<HostMailItem>();
-        private HostCOMAddIn loadedEntry;
+        private readonly HostNameSpace session;
+        private object loadedAddIn;
 
         public OutlookHost()
         {
-            Session = new HostNameSpace(this);
+            session = new HostNameSpace(this);
             Explorer = new HostExplorer();
             LanguageSettings = new HostLanguageSettings(this);
             TaskPaneFactory = new HostCTPFactory();
@@ -32,13 +33,12 @@ namespace OutlookStandIn
         public HostInspector ShownInspector { get; private set; }
         public HostCTPFactory TaskPaneFactory { get; }
         public HostRibbon Ribbon { get; private set; }
-        public object LoadedAddIn { get; private set; }
 
         public COMAddIns COMAddIns => comAddIns;
-        public Outlook.NameSpace Session { get; }
         public LanguageSettings LanguageSettings { get; }
 
-        public event Outlook.ApplicationEvents_11_ItemSendEventHandler ItemSend;
+        // never raised: the stand-in sends no mail
+        public event Outlook.ApplicationEvents_11_ItemSendEventHandler ItemSend { add { } remove { } }
 
         public object ActiveWindow()
         {
@@ -50,18 +50,13 @@ namespace OutlookStandIn
             return Explorer;
         }
 
-        public Outlook.Inspector ActiveInspector()
-        {
-            return ShownInspector;
-        }
-
         public Outlook.NameSpace GetNamespace(string Type)
         {
             if (Type != "MAPI")
             {
                 throw new ArgumentException("Unknown namespace type: " + Type);
             }
-            return Session;
+            return session;
         }
 
         public HostAccount AddAccount(string displayName, string smtpAddress)
@@ -71,40 +66,9 @@ namespace OutlookStandIn
             return account;
         }
 
-        public HostCOMAddIn AddCOMAddIn(string progId, object addInObject)
+        public void AddCOMAddIn(string progId, object addInObject)
         {
-            return comAddIns.Add(progId, addInObject);
-        }
-
-        // raises ItemSend for the item and returns the Cancel flag the handlers left
-        public bool RaiseItemSend(object item)
-        {
-            bool cancel = false;
-            ItemSend?.Invoke(item, ref cancel);
-            return cancel;
-        }
-
-        // sends a mail as Outlook does: ItemSend first; unless cancelled the mail becomes sent
-        // mail of its account (the first account when none is set) and its inspector closes
-        public bool Send(HostMailItem mail)
-        {
-            if (RaiseItemSend(mail))
-            {
-                return false;
-            }
-            var account = mail.SendUsingAccount as HostAccount ?? AccountList.Cast<HostAccount>().First();
-            mail.SendUsingAccount = account;
-            mail.SenderName = account.DisplayName;
-            mail.SenderEmailAddress = account.SmtpAddress;
-            mail.Sent = true;
-            mail.SentOn = mail.ReceivedTime = DateTime.Now;
-            account.SentMail.Add(mail);
-            displayedItems.Remove(mail);
-            if (ShownInspector != null && ShownInspector.CurrentItem == mail)
-            {
-                ShownInspector = null;
-            }
-            return true;
+            comAddIns.Add(progId, addInObject);
         }
 
         public void CloseInspector()
@@ -147,10 +111,10 @@ namespace OutlookStandIn
             {
                 throw new ArgumentException("A COM add-in must implement IDTExtensibility2.", nameof(addIn));
             }
-            LoadedAddIn = addIn;
-            loadedEntry = comAddIns.Add(progId, addIn);
+            loadedAddIn = addIn;
+            var entry = comAddIns.Add(progId, addIn);
             Array custom = new object[0];
-            extensibility.OnConnection(this, ext_ConnectMode.ext_cm_Startup, loadedEntry, ref custom);
+            extensibility.OnConnection(this, ext_ConnectMode.ext_cm_Startup, entry, ref custom);
             if (addIn is ICustomTaskPaneConsumer consumer)
             {
                 consumer.CTPFactoryAvailable(TaskPaneFactory);
@@ -160,7 +124,7 @@ namespace OutlookStandIn
                 string customUI = ribbonExtensibility.GetCustomUI("Microsoft.Outlook.Explorer");
                 if (!string.IsNullOrEmpty(customUI))
                 {
-                    Ribbon = new HostRibbon(this, addIn, customUI);
+                    Ribbon = new HostRibbon(addIn, customUI);
                 }
             }
             extensibility.OnStartupComplete(ref custom);
@@ -168,7 +132,7 @@ namespace OutlookStandIn
 
         public void UnloadAddIn()
         {
-            var extensibility = LoadedAddIn as IDTExtensibility2;
+            var extensibility = loadedAddIn as IDTExtensibility2;
             if (extensibility == null)
             {
                 return;
@@ -176,8 +140,7 @@ namespace OutlookStandIn
             Array custom = new object[0];
             extensibility.OnBeginShutdown(ref custom);
             extensibility.OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
-            loadedEntry.Connect = false;
-            LoadedAddIn = null;
+            loadedAddIn = null;
             Ribbon = null;
         }
     }
@@ -208,8 +171,6 @@ namespace OutlookStandIn
     {
         private readonly List<HostAccount> accounts = new List<HostAccount>();
 
-        public int Count => accounts.Count;
-
         internal void Add(HostAccount account)
         {
             accounts.Add(account);
@@ -225,35 +186,33 @@ namespace OutlookStandIn
     {
         private readonly OutlookHost host;
         private readonly HostStore store = new HostStore();
+        private readonly string displayName;
 
         internal HostAccount(OutlookHost host, string displayName, string smtpAddress)
         {
             this.host = host;
-            DisplayName = displayName;
+            this.displayName = displayName;
             SmtpAddress = smtpAddress;
         }
 
         public string SmtpAddress { get; }
-        public string DisplayName { get; }
         public Outlook.Store DeliveryStore => store;
         public IEnumerable<HostFolder> Folders => store.Folders;
-        public HostFolder SentMail => store.Folder(Outlook.OlDefaultFolders.olFolderSentMail);
-        public HostFolder Inbox => store.Folder(Outlook.OlDefaultFolders.olFolderInbox);
 
         // a mail this account sent (SentOn = ReceivedTime = sentOn), put in its Sent Mail folder
-        public HostMailItem AddSentMail(string subject, string body, DateTime sentOn, string toName, string toAddress)
+        public HostMailItem AddSentMail(string subject, string body, DateTime sentOn, string toName)
         {
-            return AddMail(SentMail, subject, body, DisplayName, SmtpAddress, sentOn, toName, toAddress);
+            return AddMail(store.Folder(Outlook.OlDefaultFolders.olFolderSentMail), subject, body, displayName, SmtpAddress, sentOn, toName);
         }
 
         // a mail this account received, put in its Inbox
         public HostMailItem AddInboxMail(string senderName, string senderAddress, string subject, string body, DateTime receivedTime)
         {
-            return AddMail(Inbox, subject, body, senderName, senderAddress, receivedTime, DisplayName, SmtpAddress);
+            return AddMail(store.Folder(Outlook.OlDefaultFolders.olFolderInbox), subject, body, senderName, senderAddress, receivedTime, displayName);
         }
 
         private HostMailItem AddMail(HostFolder folder, string subject, string body, string senderName, string senderAddress,
-            DateTime time, string toName, string toAddress)
+            DateTime time, string toName)
         {
             var mail = new HostMailItem(host)
             {
@@ -266,7 +225,7 @@ namespace OutlookStandIn
                 ReceivedTime = time,
                 SendUsingAccount = this
             };
-            mail.AddRecipient(toName, toAddress);
+            mail.AddRecipient(toName);
             folder.Add(mail);
             return mail;
         }
@@ -331,24 +290,10 @@ namespace OutlookStandIn
             items.Add(item);
         }
 
-        // sorts by "[ReceivedTime]" or "[SentOn]", descending when Descending is true (stable)
+        // newest first: the add-in sorts only by "[ReceivedTime]", descending
         public void Sort(string Property, object Descending)
         {
-            Func<object, DateTime> key;
-            switch (Property)
-            {
-                case "[ReceivedTime]":
-                    key = item => ((Outlook.MailItem)item).ReceivedTime;
-                    break;
-                case "[SentOn]":
-                    key = item => ((Outlook.MailItem)item).SentOn;
-                    break;
-                default:
-                    throw new ArgumentException("The property \"" + Property + "\" cannot be sorted on.");
-            }
-            items = true.Equals(Descending)
-                ? items.OrderByDescending(key).ToList()
-                : items.OrderBy(key).ToList();
+            items = items.OrderByDescending(item => ((Outlook.MailItem)item).ReceivedTime).ToList();
         }
 
         public IEnumerator GetEnumerator()
@@ -376,8 +321,6 @@ namespace OutlookStandIn
     {
         private readonly List<HostCOMAddIn> addIns = new List<HostCOMAddIn>();
 
-        public int Count => addIns.Count;
-
         internal HostCOMAddIn Add(string progId, object addInObject)
         {
             var entry = addIns.FirstOrDefault(a => a.ProgId == progId);
@@ -387,31 +330,17 @@ namespace OutlookStandIn
                 addIns.Add(entry);
             }
             entry.Object = addInObject;
-            entry.Connect = true;
             return entry;
         }
 
         public COMAddIn Item(object Index)
         {
-            HostCOMAddIn entry = null;
-            if (Index is string progId)
-            {
-                entry = addIns.FirstOrDefault(a => a.ProgId == progId);
-            }
-            else if (Index is int position && position >= 1 && position <= addIns.Count)
-            {
-                entry = addIns[position - 1];
-            }
+            var entry = addIns.FirstOrDefault(a => a.ProgId == (string)Index);
             if (entry == null)
             {
                 throw new ArgumentException("The COM add-in " + Index + " is not registered.");
             }
             return entry;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return addIns.GetEnumerator();
         }
     }
 
@@ -420,12 +349,9 @@ namespace OutlookStandIn
         internal HostCOMAddIn(string progId)
         {
             ProgId = progId;
-            Description = progId;
         }
 
         public string ProgId { get; }
-        public string Description { get; set; }
-        public bool Connect { get; set; }
         public object Object { get; set; }
     }
 }

@@ -18,16 +18,12 @@ namespace OutlookStandIn
             "http://schemas.microsoft.com/office/2006/01/customui"
         };
 
-        private readonly OutlookHost host;
         private readonly object addIn;
         private readonly Dictionary<string, XElement> controls = new Dictionary<string, XElement>();
-        private readonly Dictionary<string, bool> pressedStates = new Dictionary<string, bool>();
 
-        internal HostRibbon(OutlookHost host, object addIn, string customUI)
+        internal HostRibbon(object addIn, string customUI)
         {
-            this.host = host;
             this.addIn = addIn;
-            CustomUI = customUI;
             RibbonUI = new HostRibbonUI();
             var root = XDocument.Parse(customUI).Root;
             if (root.Name.LocalName != "customUI" || !CustomUINamespaces.Contains(root.Name.NamespaceName))
@@ -49,50 +45,26 @@ namespace OutlookStandIn
             }
         }
 
-        public string CustomUI { get; }
         public HostRibbonUI RibbonUI { get; }
-        public IList<string> ControlIds => controls.Keys.ToList();
 
         public string GetLabel(string controlId)
         {
-            var control = Control(controlId);
-            var getLabel = (string)control.Attribute("getLabel");
-            if (getLabel != null)
-            {
-                return (string)Invoke(getLabel, NewRibbonControl(control));
-            }
-            return (string)control.Attribute("label") ?? string.Empty;
+            return (string)Invoke((string)Control(controlId).Attribute("getLabel"), new HostRibbonControl(controlId));
         }
 
-        public bool GetPressed(string controlId)
-        {
-            var control = Control(controlId);
-            var getPressed = (string)control.Attribute("getPressed");
-            if (getPressed != null)
-            {
-                return (bool)Invoke(getPressed, NewRibbonControl(control));
-            }
-            bool pressed;
-            return pressedStates.TryGetValue(controlId, out pressed) && pressed;
-        }
-
-        // what a click does: onAction(control, newPressed) for a toggleButton, onAction(control) otherwise
+        // what a click does: onAction(control, !getPressed(control)) for a toggleButton, onAction(control) otherwise
         public void Click(string controlId)
         {
             var control = Control(controlId);
             var onAction = (string)control.Attribute("onAction");
+            var ribbonControl = new HostRibbonControl(controlId);
             if (control.Name.LocalName == "toggleButton")
             {
-                bool pressed = !GetPressed(controlId);
-                pressedStates[controlId] = pressed;
-                if (onAction != null)
-                {
-                    Invoke(onAction, NewRibbonControl(control), pressed);
-                }
+                Invoke(onAction, ribbonControl, !(bool)Invoke((string)control.Attribute("getPressed"), ribbonControl));
             }
-            else if (onAction != null)
+            else
             {
-                Invoke(onAction, NewRibbonControl(control));
+                Invoke(onAction, ribbonControl);
             }
         }
 
@@ -104,11 +76,6 @@ namespace OutlookStandIn
                 throw new ArgumentException("The ribbon has no control " + controlId + ".");
             }
             return control;
-        }
-
-        private HostRibbonControl NewRibbonControl(XElement control)
-        {
-            return new HostRibbonControl((string)control.Attribute("id"), (string)control.Attribute("tag"), host.ActiveWindow());
         }
 
         private object Invoke(string callback, params object[] args)
@@ -133,12 +100,11 @@ namespace OutlookStandIn
 
     public class HostRibbonUI : IRibbonUI
     {
-        public int InvalidateCount { get; private set; }
         public List<string> InvalidatedControls { get; } = new List<string>();
 
+        // labels are read when asked for, so there is nothing to redraw
         public void Invalidate()
         {
-            InvalidateCount++;
         }
 
         public void InvalidateControl(string ControlID)
@@ -149,15 +115,11 @@ namespace OutlookStandIn
 
     public class HostRibbonControl : IRibbonControl
     {
-        public HostRibbonControl(string id, string tag, object context)
+        public HostRibbonControl(string id)
         {
             Id = id;
-            Tag = tag;
-            Context = context;
         }
 
         public string Id { get; }
-        public string Tag { get; }
-        public object Context { get; }
     }
 }

@@ -20,7 +20,7 @@ namespace OutlookStandIn
             {
                 throw new ArgumentException("No control is registered with the ProgId " + CTPAxID + ".");
             }
-            var pane = new HostTaskPane(this, CTPTitle, Activator.CreateInstance(type), CTPParentWindow);
+            var pane = new HostTaskPane(this, Activator.CreateInstance(type));
             TaskPanes.Add(pane);
             return pane;
         }
@@ -71,24 +71,18 @@ namespace OutlookStandIn
     {
         private readonly HostCTPFactory factory;
         private bool visible;
-        private MsoCTPDockPosition dockPosition = MsoCTPDockPosition.msoCTPDockPositionRight;
 
-        internal HostTaskPane(HostCTPFactory factory, string title, object contentControl, object window)
+        internal HostTaskPane(HostCTPFactory factory, object contentControl)
         {
             this.factory = factory;
-            Title = title;
             ContentControl = contentControl;
-            Window = window;
             Width = 300;
-            Height = 300;
         }
 
-        public string Title { get; }
         public object ContentControl { get; }
-        public object Window { get; }
         public int Width { get; set; }
-        public int Height { get; set; }
-        public bool Deleted { get; private set; }
+        // the pane stays docked on the right
+        public MsoCTPDockPosition DockPosition => MsoCTPDockPosition.msoCTPDockPositionRight;
 
         public bool Visible
         {
@@ -103,25 +97,12 @@ namespace OutlookStandIn
             }
         }
 
-        public MsoCTPDockPosition DockPosition
-        {
-            get { return dockPosition; }
-            set
-            {
-                if (dockPosition != value)
-                {
-                    dockPosition = value;
-                    DockPositionStateChange?.Invoke(this);
-                }
-            }
-        }
-
         public event CustomTaskPaneEvents_VisibleStateChangeEventHandler VisibleStateChange;
-        public event CustomTaskPaneEvents_DockPositionStateChangeEventHandler DockPositionStateChange;
+        // never raised: the pane does not move
+        public event CustomTaskPaneEvents_DockPositionStateChangeEventHandler DockPositionStateChange { add { } remove { } }
 
         public void Delete()
         {
-            Deleted = true;
             factory.TaskPanes.Remove(this);
         }
     }

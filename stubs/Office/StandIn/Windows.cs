@@ -2,7 +2,6 @@
 // (one mail with its Word editor), each with the Class number and CommandBars that callers
 // reach through dynamic.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
@@ -44,11 +43,6 @@ namespace OutlookStandIn
         {
             items.Clear();
             items.AddRange(newItems);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return items.GetEnumerator();
         }
     }
 

@@ -1,22 +1,16 @@
 // Stand-in for the Word editor the Outlook host gives an inspector: a plain text document
-// with one selection, and a plain static clipboard string in place of the system clipboard.
+// with one selection. It has no clipboard.
 using System;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace OutlookStandIn
 {
-    public static class StandInClipboard
-    {
-        public static string Text { get; set; }
-    }
-
     public class WordDocument : Word.Document
     {
-        private string text;
+        private string text = string.Empty;
 
-        public WordDocument(string text = "")
+        public WordDocument()
         {
-            this.text = text ?? string.Empty;
             Selection = new WordSelection(this);
             Application = new WordApplication(Selection);
             Content = new WordRange(this);
@@ -57,86 +51,50 @@ namespace OutlookStandIn
             this.document = document;
         }
 
-        public string Text
-        {
-            get { return document.Text; }
-            set { document.Text = value; }
-        }
+        public string Text => document.Text;
     }
 
     public class WordSelection : Word.Selection
     {
         private readonly WordDocument document;
-        private int start;
-        private int end;
 
         internal WordSelection(WordDocument document)
         {
             this.document = document;
         }
 
-        public int Start
-        {
-            get { return start; }
-            set
-            {
-                start = Clamp(value);
-                end = Math.Max(start, end);
-            }
-        }
+        public int Start { get; private set; }
+        public int End { get; private set; }
 
-        public int End
-        {
-            get { return end; }
-            set
-            {
-                end = Clamp(value);
-                start = Math.Min(start, end);
-            }
-        }
-
-        // the selected slice; setting it replaces the selection and selects the new text
-        public string Text
-        {
-            get { return document.Text.Substring(start, end - start); }
-            set
-            {
-                int at = start;
-                Replace(value);
-                start = at;
-            }
-        }
+        // the selected slice
+        public string Text => document.Text.Substring(Start, End - Start);
 
         // replaces the selection and leaves the caret after the typed text
         public void TypeText(string Text)
         {
-            Replace(Text);
+            Text = Text ?? string.Empty;
+            string current = document.Text;
+            int at = Start;
+            document.Text = current.Substring(0, Start) + Text + current.Substring(End);
+            Start = End = at + Text.Length;
         }
 
         public void SetRange(int Start, int End)
         {
-            start = Clamp(Math.Min(Start, End));
-            end = Clamp(Math.Max(Start, End));
+            this.Start = Clamp(Math.Min(Start, End));
+            this.End = Clamp(Math.Max(Start, End));
         }
 
+        // the add-in copies and pastes through the system clipboard, which the stand-in has not
         public void Copy()
         {
-            StandInClipboard.Text = Text;
+            throw new NotSupportedException("The stand-in has no clipboard.");
         }
 
         public void PasteSpecial(object IconIndex, object Link, object Placement, object DisplayAsIcon,
             object DataType, object IconFileName, object IconLabel)
         {
-            TypeText(StandInClipboard.Text);
-        }
-
-        private void Replace(string newText)
-        {
-            newText = newText ?? string.Empty;
-            string current = document.Text;
-            int at = start;
-            document.Text = current.Substring(0, start) + newText + current.Substring(end);
-            start = end = at + newText.Length;
+            throw new NotSupportedException("The stand-in has no clipboard.");
         }
 
         private int Clamp(int position)
