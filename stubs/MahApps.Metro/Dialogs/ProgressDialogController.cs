@@ -22,6 +22,7 @@ namespace MahApps.Metro.Controls.Dialogs
         private readonly ProgressBar _progress;
         private readonly Button _cancel;
         private bool _closeAllowed;
+        private bool _closed;
 
         internal ProgressDialogController(Window window, Window owner, string message, bool isCancelable, string cancelText)
         {
@@ -44,6 +45,7 @@ namespace MahApps.Metro.Controls.Dialogs
             }
             _window.Content = panel;
             _window.Closing += Window_Closing;
+            _window.Closed += (s, e) => _closed = true;
 
             if (_owner != null)
             {
@@ -91,7 +93,7 @@ namespace MahApps.Metro.Controls.Dialogs
         {
             _window.Dispatcher.Invoke(() =>
             {
-                if (_closeAllowed)
+                if (_closed)
                 {
                     return;
                 }
