@@ -35,8 +35,8 @@ namespace ZenveRo.Tests
     }
 
     /// <summary>
-    /// Outlook's language: the registry's LCIDDec (when the main add-in is there), else Outlook's UI
-    /// language, else English; the main add-in's own texts first.
+    /// Outlook's language: the registry's LCIDDec, else Outlook's UI language, else English;
+    /// the main add-in's own texts first, the language files when it has none or fails.
     /// </summary>
     public class LangHelperTests
     {
@@ -139,6 +139,9 @@ namespace ZenveRo.Tests
             Assert.Equal(NewLang(1033).BtnCancel, lang.BtnCancel);
             Assert.Equal(new[] { "first", "second" }, lang.GetXMLTextList("Demo"));
             Assert.Empty(lang.GetXMLTextList("NoSuchText"));
+
+            var failing = NewLang(1033, null, new MainAddIn { Texts = null });
+            Assert.Equal(NewLang(1033).BtnOK, failing.BtnOK);
         }
     }
 
@@ -196,6 +199,11 @@ namespace ZenveRo.Tests
             Assert.False(string.IsNullOrEmpty(raw));
             Assert.DoesNotContain("secret", raw);
             Assert.Equal("sk-secret-1", registry.ReadValueFromRegistry(TestPath, "Key", "", true));
+            Assert.NotEqual(registry.Encode("sk-secret-1"), raw);
+
+            // a value stored before by the fixed key is still read
+            registry.WriteValueToRegistry(TestPath, "OldKey", registry.Encode("sk-secret-0", "CHANGEME"));
+            Assert.Equal("sk-secret-0", registry.ReadValueFromRegistry(TestPath, "OldKey", "", true));
             Assert.Equal("", registry.Decode("not an encoded value"));
             Assert.Equal("", registry.Decode(Convert.ToBase64String(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 })));
         }

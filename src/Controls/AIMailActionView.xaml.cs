@@ -117,6 +117,7 @@ namespace ZenveRo.Controls
         }
         private void BindEvent()
         {
+            UnbindEvent();
             AIMailActionTaskPane.VisibleStateChange += FeatureTaskPane_VisibleStateChange;
             AIMailActionTaskPane.DockPositionStateChange += FeatureTaskPane_DockPositionStateChange;
         }
@@ -212,8 +213,7 @@ namespace ZenveRo.Controls
         {
             try
             {
-                Point position = aControl.TranslatePoint(new Point(0, 0), null);
-                return aControl.PointToScreen(position);
+                return aControl.PointToScreen(new Point(0, 0));
             }
             catch { }
             return new Point(0, 0);

@@ -35,7 +35,10 @@ namespace ZenveRo.Views
                 var uploadMail = e.NewValue as UploadMailModel;
                 DataContextViewModel.PreviewText = uploadMail?.Type == UploadMailType.MailItem ? (string)uploadMail.Item.Body : string.Empty;
             }
-            catch { }
+            catch
+            {
+                DataContextViewModel.PreviewText = string.Empty;
+            }
         }
 
         private void BtnOK_Click(object sender, RoutedEventArgs e)

@@ -169,7 +169,7 @@ namespace ZenveRo.Function
                 if (num != -1 && num2 != -1)
                 {
                     string text = aHtmlText.Substring(0, num);
-                    string text2 = aHtmlText.Substring(num2);
+                    string text2 = aHtmlText.Substring(num2 + this.EndBody.Length);
                     return text + aNewContent + text2;
                 }
             }

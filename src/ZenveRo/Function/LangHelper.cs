@@ -65,11 +65,11 @@ namespace ZenveRo.Function
             CurrentLangID = 0;
             try
             {
+                CurrentLangID = GlobalHelper.CurrentRegistry.ReadValueFromRegistry<int>(GlobalHelper.CurrentRegistry.RegistryPath, "LCIDDec", GlobalHelper.CurrentRegistry.DefaultIndex);
+
                 var comAddIns = GlobalHelper.CurrentOutlook.OutlookApplication.COMAddIns;
 
                 MainCOMAddInObject = (comAddIns as dynamic).Item("OutlookJalbetor.Connect").Object;
-
-                CurrentLangID = GlobalHelper.CurrentRegistry.ReadValueFromRegistry<int>(GlobalHelper.CurrentRegistry.RegistryPath, "LCIDDec", GlobalHelper.CurrentRegistry.DefaultIndex);
             }
             catch
             {
@@ -107,7 +107,14 @@ namespace ZenveRo.Function
             {
                 if (MainCOMAddInObject != null)
                 {
-                    result = MainCOMAddInObject.GetLanguageDataFromMainDLL(aSource);
+                    try
+                    {
+                        result = MainCOMAddInObject.GetLanguageDataFromMainDLL(aSource);
+                    }
+                    catch
+                    {
+
+                    }
 
                     if (string.IsNullOrEmpty(result))
                         result = string.Empty;

@@ -48,7 +48,10 @@ namespace ZenveRo.Function
 
         public bool DoesRegistryPathExist(string aRegistryPath)
         {
-            return Registry.CurrentUser.OpenSubKey(aRegistryPath) != null;
+            using (RegistryKey rKey = Registry.CurrentUser.OpenSubKey(aRegistryPath))
+            {
+                return rKey != null;
+            }
         }
 
         public T ReadValueFromRegistry<T>(string aRegistryPath, string aRegistryKey, T aDefaultValue, bool aDecrypt = false)
@@ -238,7 +241,7 @@ namespace ZenveRo.Function
         }
 
         /// <summary>
-        /// aKey为8位的字符串 number and character
+        /// aKey为8位的字符串 number and character; 没有 aKey 时用当前用户的 DPAPI
         /// 加密
         /// </summary>
         public string Encode(string aSource, string aKey="")
@@ -249,7 +252,7 @@ namespace ZenveRo.Function
             {
                 if (string.IsNullOrEmpty(aKey))
                 {
-                    aKey = "CHANGEME";
+                    return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(aSource), null, DataProtectionScope.CurrentUser));
                 }
 
                 StringBuilder sb = new StringBuilder();
@@ -284,7 +287,7 @@ namespace ZenveRo.Function
         }
 
         /// <summary>
-        /// aKey为8位的字符串 number and character
+        /// aKey为8位的字符串 number and character; 没有 aKey 时用当前用户的 DPAPI, 旧版本存的值仍用固定密钥
         /// 解密
         /// </summary>
         public string Decode(string aSource, string aKey = "")
@@ -294,6 +297,14 @@ namespace ZenveRo.Function
             {
                 if (string.IsNullOrEmpty(aKey))
                 {
+                    try
+                    {
+                        return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(aSource), null, DataProtectionScope.CurrentUser));
+                    }
+                    catch
+                    {
+
+                    }
                     aKey = "CHANGEME";
                 }
 

@@ -94,7 +94,11 @@ namespace ZenveRo.Function
             {
                 return new List<string>();
             }
-            return Split(aSource.Replace(aDelimiter + aDelimiter, aDelimiter), aDelimiter);
+            while (aSource.Contains(aDelimiter + aDelimiter))
+            {
+                aSource = aSource.Replace(aDelimiter + aDelimiter, aDelimiter);
+            }
+            return Split(aSource, aDelimiter);
         }
 
         public void WriteListToFile(string aFilePath, List<string> aList, bool aCombine = true)
@@ -106,11 +110,11 @@ namespace ZenveRo.Function
                     aFilePath = Path.Combine(GlobalHelper.CurrentOutlook.AppPath, aFilePath);
                 }
                 File.WriteAllLines(aFilePath, aList);
+                aList.Clear();
             }
             catch
             {
             }
-            aList.Clear();
         }
 
         public string TrimInvisibleChars(string aSource)
@@ -127,7 +131,7 @@ namespace ZenveRo.Function
             string result = "";
             try
             {
-                if (!string.IsNullOrEmpty(aSource) && aSource.Contains(aFind1))
+                if (!string.IsNullOrEmpty(aSource) && aSource.IndexOf(aFind1, aIndex) != -1)
                 {
                     int findLength = aFind1.Replace("\"", "-").Replace("\\", "-").Length;
                     int startIndex = aSource.IndexOf(aFind1, aIndex) + findLength;

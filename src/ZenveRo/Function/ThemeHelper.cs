@@ -73,7 +73,7 @@ namespace ZenveRo.Function
             {
                 try
                 {
-                    return GetThemeBrush("MahApps.Brushes.ThemeBackground");
+                    return GetThemeBrush("MahApps.Brushes.ThemeBackground") ?? Brushes.White;
                 }
                 catch
                 {
@@ -87,7 +87,7 @@ namespace ZenveRo.Function
             {
                 try
                 {
-                    return GetThemeBrush("MahApps.Brushes.ThemeForeground");
+                    return GetThemeBrush("MahApps.Brushes.ThemeForeground") ?? Brushes.Black;
                 }
                 catch
                 {
@@ -101,7 +101,7 @@ namespace ZenveRo.Function
             {
                 try
                 {
-                    return GetThemeBrush("MahApps.Brushes.Accent");
+                    return GetThemeBrush("MahApps.Brushes.Accent") ?? Brushes.DarkGreen;
                 }
                 catch
                 {
@@ -115,7 +115,7 @@ namespace ZenveRo.Function
             {
                 try
                 {
-                    return ((GlobalHelper.CurrentOutlook.IsOutlookDarkTheme())? GetThemeBrush("MahApps.Brushes.Accent") : GetThemeBrush("MahApps.Brushes.Accent4"));
+                    return ((GlobalHelper.CurrentOutlook.IsOutlookDarkTheme())? GetThemeBrush("MahApps.Brushes.Accent") : GetThemeBrush("MahApps.Brushes.Accent4")) ?? Brushes.OrangeRed;
                 }
                 catch
                 {
@@ -185,7 +185,13 @@ namespace ZenveRo.Function
             {
                 if (ThemeResource == null)
                 {
-                    ThemeResource = new ResourceDictionary() { Source = ThemeUri };
+                    try
+                    {
+                        ThemeResource = new ResourceDictionary() { Source = ThemeUri };
+                    }
+                    catch
+                    {
+                    }
                 }
                 if (GenericResource == null)
                 {
@@ -404,7 +410,7 @@ namespace ZenveRo.Function
         {
             try
             {
-                Bitmap bitmap = aIcon.ToBitmap();
+                using (Bitmap bitmap = aIcon.ToBitmap())
                 using (MemoryStream ms = new MemoryStream())
                 {
                     bitmap.Save(ms, ImageFormat.Png);
@@ -454,6 +460,7 @@ namespace ZenveRo.Function
                     finally
                     {
                         WinAPI.DestroyIcon(hIcon);
+                        bitmap.Dispose();
                     }
                 }
             }

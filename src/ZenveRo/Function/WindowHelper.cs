@@ -326,9 +326,9 @@ namespace ZenveRo.Function
                             if (tabControl is MetroControls.MetroTabControl metroTabControl)
                             {
                                 var visibilityList = new List<bool>();
-                                foreach (MetroControls.MetroTabItem tTab in metroTabControl.Items)
+                                foreach (var tItem in metroTabControl.Items)
                                 {
-                                    visibilityList.Add(tTab.Visibility == Visibility.Visible);
+                                    visibilityList.Add(!(tItem is MetroControls.MetroTabItem tTab) || tTab.Visibility == Visibility.Visible);
                                 }
                                 GlobalHelper.CurrentRegistry.WriteListToRegistry(aRegConfigPath, metroTabControl.Name + GlobalHelper.CurrentRegistry.RegistryVisibilityKey, visibilityList);
                             }
@@ -400,7 +400,7 @@ namespace ZenveRo.Function
                 var tContent = this.GetControlContent(aControl);
                 if (string.IsNullOrEmpty(tContent) == false)
                 {
-                    aAutoExtractList.Add(string.Format(LangNode, aID, tContent));
+                    aAutoExtractList.Add(string.Format(LangNode, aID, System.Security.SecurityElement.Escape(tContent)));
                 }
             }
             catch { }

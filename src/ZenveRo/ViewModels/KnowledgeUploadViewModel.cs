@@ -86,15 +86,15 @@ namespace ZenveRo.ViewModels
                     var itemList = AccountMailItemList[uploadAccount.SmtpAddress];
                     UploadMailModel.AllowChecked = false;
                     
-                    try
+                    foreach (var uploadMailItem in uploadAccount.Children)
                     {
-                        foreach (var uploadMailItem in uploadAccount.Children)
+                        if (await OnUpdateProgressAsync())
                         {
-                            if (await OnUpdateProgressAsync())
-                            {
-                                isCanceled = true;
-                                break;
-                            }
+                            isCanceled = true;
+                            break;
+                        }
+                        try
+                        {
                             dynamic mailItem = itemList[uploadMailItem.ChildrenIndex];
                             var sendDate = mailItem.SentOn;
                             if (sendDate.Year < 2000) continue;
@@ -107,8 +107,8 @@ namespace ZenveRo.ViewModels
                                 break;
                             }
                         }
+                        catch { }
                     }
-                    catch { }
                     if (isCanceled) break;
                     uploadAccount.UpdateParentChecked();
                     UploadMailModel.AllowChecked = true;

@@ -835,8 +835,9 @@ namespace ZenveRo.ViewModels
                     catch { }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                interactErrorHint = GlobalHelper.CurrentLang.GetXMLText("HintOpenAIErrorView") + GlobalHelper.CurrentString.DoubleNewLineBreak + ex.Message;
             }
             finally
             {

@@ -533,13 +533,12 @@ namespace ZenveRo.ViewModels
         public async Task UploadSelectMailList(string aFeatureName)
         {
             string featureText = GlobalHelper.CurrentLang.GetXMLText(aFeatureName);
+            if (ManualThreadIsRun)
+            {
+                return;
+            }
             try
             {
-                if (ManualThreadIsRun)
-                {
-                    return;
-                }
-
                 ManualThreadIsRun = true;
 
                 Explorer objActiveExplorer = GlobalHelper.CurrentOutlook.OutlookApplication.ActiveExplorer();
