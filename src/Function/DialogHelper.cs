@@ -66,8 +66,7 @@ namespace ZenveRo.Function
                 metroDialogSettings.DefaultButtonFocus = MessageDialogResult.Affirmative;
                 metroDialogSettings.AnimateShow = aHasAnimate;
                 metroDialogSettings.AnimateHide = aHasAnimate;
-                MetroDialogSettings metroDialogSettings2 = metroDialogSettings;
-                return await DialogManager.ShowMessageAsync(metroWindow, aTitleText, aTipText, MessageDialogStyle.AffirmativeAndNegative, metroDialogSettings2) == MessageDialogResult.Affirmative;
+                return await DialogManager.ShowMessageAsync(metroWindow, aTitleText, aTipText, MessageDialogStyle.AffirmativeAndNegative, metroDialogSettings) == MessageDialogResult.Affirmative;
             }
             aTitleText = (string.IsNullOrEmpty(aTitleText) ? GlobalHelper.CurrentLang.JalbetorAITitle : aTitleText);
             MessageDialogView messageDialogView = new MessageDialogView(aTipText, aTitleText, aShowButtons, MessageBoxImage.Question);

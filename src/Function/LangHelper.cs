@@ -83,10 +83,9 @@ namespace ZenveRo.Function
             {
                 var propertyNames = new string[] { "JalbetorAITitle", "Hours", "Minutes", "Seconds", "BtnOK", "BtnCancel", "BtnYes", "BtnNo", "BtnHelp", "AllAccount"};
 
-                foreach (var aPropertyName in propertyNames)
+                foreach (var propertyName in propertyNames)
                 {
-                    var myProperty = typeof(LangHelper).GetProperty(aPropertyName);
-                    myProperty.SetValue(this, GetXMLText(aPropertyName));
+                    typeof(LangHelper).GetProperty(propertyName).SetValue(this, GetXMLText(propertyName));
                 }
             }
             catch
@@ -121,9 +120,9 @@ namespace ZenveRo.Function
                 }
                 if (string.IsNullOrEmpty(result))
                 {
-                    var tempString = CurrentLangNode.SelectSingleNode("data[@name='" + aSource + "']/value");
-                    if (tempString != null)
-                        result = (tempString as XmlElement).InnerXml;
+                    var valueNode = CurrentLangNode.SelectSingleNode("data[@name='" + aSource + "']/value");
+                    if (valueNode != null)
+                        result = valueNode.InnerXml;
                 }
 
                 if (aFeatureName && !string.IsNullOrEmpty(result))
@@ -147,13 +146,13 @@ namespace ZenveRo.Function
             var resultList = new List<string>();
             try
             {
-                var aCount = 0;
+                var count = 0;
                 while(true)
                 {
-                    var aIndex = aSource + GlobalHelper.CurrentLang.ControlList + aCount.ToString();
-                    aCount++;
+                    var itemID = aSource + ControlList + count.ToString();
+                    count++;
 
-                    var itemString = GetXMLText(aIndex);
+                    var itemString = GetXMLText(itemID);
                     if (string.IsNullOrEmpty(itemString))
                         break;
 
@@ -186,7 +185,7 @@ namespace ZenveRo.Function
 
         public Dictionary<int, LanguageInfo> GetLangResources()
         {
-            var langDic = new Dictionary<int, LanguageInfo>()
+            return new Dictionary<int, LanguageInfo>()
             {
                 { (int)ERegistryEntry.EN, new LanguageInfo(Properties.Resources.English__United_States_, "en-US", "English (United States)", "English (United States)") },
                 { (int)ERegistryEntry.EN_UK, new LanguageInfo(null, null, "English (United Kingdom)", "English (United Kingdom)") },
@@ -235,37 +234,35 @@ namespace ZenveRo.Function
                 { (int)ERegistryEntry.HR, new LanguageInfo(null, null, "Croatian", "Hrvatski") },
                 { (int)ERegistryEntry.NO, new LanguageInfo(null, null, "Norwegian", "Norsk") }
             };
-            return langDic;
         }
 
         public void RefreshCurrentLangNode()
         {
             try
             {
-                var aLangId = CurrentLangID;
-                if (!LangDic.ContainsKey(aLangId) || LangDic[aLangId].Resource == null)
+                var langId = CurrentLangID;
+                if (!LangDic.ContainsKey(langId) || LangDic[langId].Resource == null)
                 {
-                    aLangId = GlobalHelper.CurrentOutlook.LangID;
-                    if (!LangDic.ContainsKey(aLangId) || LangDic[aLangId].Resource == null)
+                    langId = GlobalHelper.CurrentOutlook.LangID;
+                    if (!LangDic.ContainsKey(langId) || LangDic[langId].Resource == null)
                     {
-                        aLangId = (int)ERegistryEntry.EN;
+                        langId = (int)ERegistryEntry.EN;
                     }
                 }
 
-                XmlDocument aXmlDocument = new XmlDocument();
-                var langRes = LangDic[aLangId].Resource;
-                aXmlDocument.LoadXml(langRes);
-                var languageNodes = aXmlDocument.SelectSingleNode(LangRoot).ChildNodes;
+                XmlDocument xmlDocument = new XmlDocument();
+                xmlDocument.LoadXml(LangDic[langId].Resource);
+                var languageNodes = xmlDocument.SelectSingleNode(LangRoot).ChildNodes;
                 if (languageNodes.Count > 0)
                 {
                     CurrentLangNode = languageNodes.Item(0);
                 }
-                if (LangDic.ContainsKey(aLangId))
+                if (LangDic.ContainsKey(langId))
                 {
-                    CurrentLanguageInfo = LangDic[aLangId];
+                    CurrentLanguageInfo = LangDic[langId];
                 }
 
-                CurrentLangID = aLangId;
+                CurrentLangID = langId;
             }
             catch
             {

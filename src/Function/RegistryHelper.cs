@@ -44,7 +44,7 @@ namespace ZenveRo.Function
         public readonly string RegistryValueKey = "Value";
         public readonly string RegistryVisibilityKey = "Visibility";
 
-        public readonly string AudioFileFiter = "Audio Files (*.flac;*.mp3;*.mp4;*.mpeg;*.mpga;*.m4a;*.ogg;*.wav;*.webm)|*.flac;*.mp3;*.mp4;*.mpeg;*.mpga;*.m4a;*.ogg;*.wav;*.webm";
+        public readonly string AudioFileFilter = "Audio Files (*.flac;*.mp3;*.mp4;*.mpeg;*.mpga;*.m4a;*.ogg;*.wav;*.webm)|*.flac;*.mp3;*.mp4;*.mpeg;*.mpga;*.m4a;*.ogg;*.wav;*.webm";
 
         public bool DoesRegistryPathExist(string aRegistryPath)
         {
@@ -64,19 +64,16 @@ namespace ZenveRo.Function
                 {
                     if (rKey != null)
                     {
-                        var aRegistryValue = rKey.GetValue(aRegistryKey, aDefaultValue);
-                        if (aRegistryValue != null)
+                        var registryValue = rKey.GetValue(aRegistryKey, aDefaultValue);
+                        if (registryValue != null)
                         {
                             if (aDecrypt)
                             {
-                                var key = aRegistryValue.ToString();
-                                key = Decode(key, "");
-
-                                result = key;
+                                result = Decode(registryValue.ToString(), "");
                             }
                             else
                             {
-                                result = (T)Convert.ChangeType(aRegistryValue, typeof(T));
+                                result = (T)Convert.ChangeType(registryValue, typeof(T));
                             }
                         }
                     }
@@ -114,18 +111,15 @@ namespace ZenveRo.Function
             return resultList;
         }
 
-        public void WriteValueToRegistry<T>(string aRegistryPath, string aRegistryKey, T aRegistryValue, bool Encrypt = false)
+        public void WriteValueToRegistry<T>(string aRegistryPath, string aRegistryKey, T aRegistryValue, bool aEncrypt = false)
         {
             try
             {
                 using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(aRegistryPath))
                 {
-                    if (Encrypt)
+                    if (aEncrypt)
                     {
-                        var key = aRegistryValue.ToString();
-                        key = Encode(key, "");
-
-                        rKey?.SetValue(aRegistryKey, key);
+                        rKey?.SetValue(aRegistryKey, Encode(aRegistryValue.ToString(), ""));
                     }
                     else
                     {
@@ -160,9 +154,9 @@ namespace ZenveRo.Function
 
             using (RegistryKey userKey = Registry.CurrentUser.CreateSubKey(fullPath))
             {
-                for (int aIndex = 0; aIndex < aRegistryValue.Count; aIndex++)
+                for (int index = 0; index < aRegistryValue.Count; index++)
                 {
-                    userKey.SetValue((aIndex + 1).ToString(System.Globalization.CultureInfo.InvariantCulture), aRegistryValue[aIndex]);
+                    userKey.SetValue((index + 1).ToString(System.Globalization.CultureInfo.InvariantCulture), aRegistryValue[index]);
                 }
             }
         }
@@ -193,12 +187,12 @@ namespace ZenveRo.Function
             try
             {
                 aFileName = string.Empty;
-                var aFileList = new List<string>();
-                var isGetFile = GetFileNameFromDialog(aFileList, aFileFilter, allowMultiSelect, aName, aTitleId);
+                var fileList = new List<string>();
+                var isGetFile = GetFileNameFromDialog(fileList, aFileFilter, allowMultiSelect, aName, aTitleId);
                 if (!isGetFile)
                     return false;
 
-                aFileName = aFileList[0];
+                aFileName = fileList[0];
                 return true;
             }
             catch
@@ -214,9 +208,7 @@ namespace ZenveRo.Function
             {
                 using (System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog())
                 {
-                    string registryFIleNameKey = RegistryAppRootPath;
-                    var DefaultDirectory = ReadValueFromRegistry(registryFIleNameKey, aName, DefaultString);
-                    openFileDialog.InitialDirectory = DefaultDirectory;
+                    openFileDialog.InitialDirectory = ReadValueFromRegistry(RegistryAppRootPath, aName, DefaultString);
                     openFileDialog.Title = aTitleId == string.Empty ? GlobalHelper.CurrentLang.GetXMLText("SelectFileTitle") : GlobalHelper.CurrentLang.GetXMLText(aTitleId);
                     openFileDialog.Filter = aFileFilter;
                     openFileDialog.Multiselect = allowMultiSelect;
@@ -228,7 +220,7 @@ namespace ZenveRo.Function
                         }
 
                         string lastDirectory = Path.GetDirectoryName(openFileDialog.FileName);
-                        WriteValueToRegistry(registryFIleNameKey, aName, lastDirectory);
+                        WriteValueToRegistry(RegistryAppRootPath, aName, lastDirectory);
                         return true;
                     }
                 }
@@ -256,19 +248,19 @@ namespace ZenveRo.Function
                 }
 
                 StringBuilder sb = new StringBuilder();
-                using (var dESCryptoServiceProvider = new DESCryptoServiceProvider())
+                using (var desProvider = new DESCryptoServiceProvider())
                 {
 
                     byte[] keyBytes = System.Text.Encoding.ASCII.GetBytes(aKey);
                     byte[] ivBytes = System.Text.Encoding.ASCII.GetBytes(aKey);
                     byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(aSource);
-                    dESCryptoServiceProvider.Mode = CipherMode.CBC;
-                    dESCryptoServiceProvider.Key = keyBytes;
-                    dESCryptoServiceProvider.IV = ivBytes;
+                    desProvider.Mode = CipherMode.CBC;
+                    desProvider.Key = keyBytes;
+                    desProvider.IV = ivBytes;
 
                     using (var memoryStream = new System.IO.MemoryStream())
                     {
-                        using (var cryptoStream = new CryptoStream(memoryStream, dESCryptoServiceProvider.CreateEncryptor(), CryptoStreamMode.Write))
+                        using (var cryptoStream = new CryptoStream(memoryStream, desProvider.CreateEncryptor(), CryptoStreamMode.Write))
                         {
                             cryptoStream.Write(inputBytes, 0, inputBytes.Length);
                             cryptoStream.FlushFinalBlock();
@@ -308,17 +300,17 @@ namespace ZenveRo.Function
                     aKey = "CHANGEME";
                 }
 
-                var realString = Convert.FromBase64String(aSource);
+                var sourceBytes = Convert.FromBase64String(aSource);
 
-                using (var dESCryptoServiceProvider = new DESCryptoServiceProvider())
+                using (var desProvider = new DESCryptoServiceProvider())
                 {
-                    dESCryptoServiceProvider.Key = Encoding.ASCII.GetBytes(aKey);
-                    dESCryptoServiceProvider.IV = Encoding.ASCII.GetBytes(aKey);
+                    desProvider.Key = Encoding.ASCII.GetBytes(aKey);
+                    desProvider.IV = Encoding.ASCII.GetBytes(aKey);
 
                     var memoryStream = new MemoryStream();
-                    using (var cryptoStream = new CryptoStream(memoryStream, dESCryptoServiceProvider.CreateDecryptor(), CryptoStreamMode.Write))
+                    using (var cryptoStream = new CryptoStream(memoryStream, desProvider.CreateDecryptor(), CryptoStreamMode.Write))
                     {
-                        cryptoStream.Write(realString, 0, realString.Length);
+                        cryptoStream.Write(sourceBytes, 0, sourceBytes.Length);
                         cryptoStream.FlushFinalBlock();
                         cryptoStream.Close();
                     }

@@ -6,7 +6,7 @@ namespace ZenveRo.Function
 {
     internal class ThreadHelper
     {
-        public static void STAThreadRunn(Action action)
+        public static void STAThreadRun(Action action)
         {
             Thread thread = new Thread(() =>
             {

@@ -13,7 +13,7 @@ namespace ZenveRo.Function
             eInspector
         }
 
-        public WordHelper.EWinType ActiveWindowType()
+        public EWinType ActiveWindowType()
         {
             try
             {
@@ -22,18 +22,18 @@ namespace ZenveRo.Function
                 {
                     if (obj.Class == 34)
                     {
-                        return WordHelper.EWinType.eExplorer;
+                        return EWinType.eExplorer;
                     }
                     if (obj.Class == 35)
                     {
-                        return WordHelper.EWinType.eInspector;
+                        return EWinType.eInspector;
                     }
                 }
             }
             catch
             {
             }
-            return WordHelper.EWinType.eExplorer;
+            return EWinType.eExplorer;
         }
         public Microsoft.Office.Interop.Word.Document GetInspectorDoc(bool aEditState)
         {
@@ -45,8 +45,7 @@ namespace ZenveRo.Function
                 {
                     if (!aEditState)
                     {
-                        object obj2 = explorer.Selection[1];
-                        Microsoft.Office.Interop.Outlook.MailItem mailItem = obj2 as Microsoft.Office.Interop.Outlook.MailItem;
+                        Microsoft.Office.Interop.Outlook.MailItem mailItem = explorer.Selection[1] as Microsoft.Office.Interop.Outlook.MailItem;
                         if (mailItem != null)
                         {
                             return mailItem.GetInspector.WordEditor as Microsoft.Office.Interop.Word.Document;
@@ -62,9 +61,8 @@ namespace ZenveRo.Function
                         {
                             return inspector.WordEditor as Microsoft.Office.Interop.Word.Document;
                         }
-                        object currentItem = inspector.CurrentItem;
-                        Microsoft.Office.Interop.Outlook.MailItem mailItem2 = currentItem as Microsoft.Office.Interop.Outlook.MailItem;
-                        if (mailItem2 != null && !mailItem2.Sent)
+                        Microsoft.Office.Interop.Outlook.MailItem mailItem = inspector.CurrentItem as Microsoft.Office.Interop.Outlook.MailItem;
+                        if (mailItem != null && !mailItem.Sent)
                         {
                             return inspector.WordEditor as Microsoft.Office.Interop.Word.Document;
                         }
@@ -164,13 +162,11 @@ namespace ZenveRo.Function
         {
             try
             {
-                int num = aHtmlText.IndexOf(this.StartBody);
-                int num2 = aHtmlText.IndexOf(this.EndBody);
-                if (num != -1 && num2 != -1)
+                int startIndex = aHtmlText.IndexOf(this.StartBody);
+                int endIndex = aHtmlText.IndexOf(this.EndBody);
+                if (startIndex != -1 && endIndex != -1)
                 {
-                    string text = aHtmlText.Substring(0, num);
-                    string text2 = aHtmlText.Substring(num2 + this.EndBody.Length);
-                    return text + aNewContent + text2;
+                    return aHtmlText.Substring(0, startIndex) + aNewContent + aHtmlText.Substring(endIndex + this.EndBody.Length);
                 }
             }
             catch
@@ -195,8 +191,7 @@ namespace ZenveRo.Function
                     await Task.Delay(100);
                     int start = selection.Start;
                     selection.PasteSpecial(Type.Missing, Type.Missing, Type.Missing, Type.Missing, Microsoft.Office.Interop.Word.WdPasteDataType.wdPasteHTML, Type.Missing, Type.Missing);
-                    int start2 = selection.Start;
-                    selection.SetRange(start, start2);
+                    selection.SetRange(start, selection.Start);
                     return true;
                 }
                 catch
@@ -216,8 +211,7 @@ namespace ZenveRo.Function
                 {
                     int start = selection.Start;
                     selection.TypeText(aText);
-                    int start2 = selection.Start;
-                    selection.SetRange(start, start2);
+                    selection.SetRange(start, selection.Start);
                     return true;
                 }
             }
