@@ -14,7 +14,7 @@ namespace ZenveRo.Controls
     {
         public RibbonHelper.RibbonFeature Feature;
         public string RegConfigPath;
-        public bool Fristinitialize;
+        public bool FirstInitialize;
         public List<Control> ContentControlList;
         public List<Control> ConfigControlList;
         public List<Control> ConfigControlSkipList;
@@ -54,11 +54,11 @@ namespace ZenveRo.Controls
                 this.Loaded -= BaseControl_Loaded;
                 GlobalHelper.CurrentTheme.LoadCurrentTheme(this);
                 RegConfigPath = GlobalHelper.CurrentRegistry.RegistryWindowPath + Feature.ToString();
-                Fristinitialize = GlobalHelper.CurrentWindow.WindowIsFristinitialize(RegConfigPath);
+                FirstInitialize = GlobalHelper.CurrentWindow.WindowIsFirstInitialize(RegConfigPath);
                 GlobalHelper.CurrentWindow.TraverseChildControls(this.Content as DependencyObject, ConfigControlSkipList, ref ContentControlList, ref ConfigControlList);
                 GlobalHelper.CurrentWindow.UpdateControlText(Feature.ToString(), ContentControlList, AutoExtractList);
                 if (!ConfigControls) return;
-                GlobalHelper.CurrentWindow.InitializeControlConfig(Fristinitialize, RegConfigPath, ConfigControlList);
+                GlobalHelper.CurrentWindow.InitializeControlConfig(FirstInitialize, RegConfigPath, ConfigControlList);
             }
             catch { }
         }

@@ -63,7 +63,7 @@ namespace ZenveRo.Function
         {
             get
             {
-                return new Uri($@"pack://application:,,,/MahApps.Metro;component/Styles/Themes/{ThemeStylesName}.{FixAccentName}.xaml", UriKind.Absolute);
+                return new Uri($"{ThemesPrefix}{ThemeStylesName}.{FixAccentName}.xaml", UriKind.Absolute);
             }
         }
 
@@ -237,7 +237,6 @@ namespace ZenveRo.Function
                 SaveConfig();
                 GlobalHelper.CurrentRibbon.UpdateRibbonUI();
                 ThemeResource = new ResourceDictionary() { Source = ThemeUri };
-                _ = ThemeResource;
             }
             catch
             {
@@ -439,12 +438,12 @@ namespace ZenveRo.Function
                 int viewSize = GlobalHelper.CurrentRibbon.GetViewImageSizeByDpi(96, dpi);
                 string resourceName = $@"{aResourceName}_{viewSize}";
 
-                var obj = ZenveRo.Properties.Resources.ResourceManager.GetObject(resourceName);
-                if (obj == null)
+                var resource = ZenveRo.Properties.Resources.ResourceManager.GetObject(resourceName);
+                if (resource == null)
                 {
                     return null;
                 }
-                if (obj is System.Drawing.Bitmap bitmap)
+                if (resource is System.Drawing.Bitmap bitmap)
                 {
                     IntPtr hIcon = bitmap.GetHicon();
                     try
@@ -486,7 +485,7 @@ namespace ZenveRo.Function
             {
                 SetRegConfigPath();
                 ThemeName = GlobalHelper.CurrentRegistry.ReadValueFromRegistry<string>(RegConfigPath, "ThemeName", ThemeLight, false);
-                AccentName = GlobalHelper.CurrentRegistry.ReadValueFromRegistry<string>(RegConfigPath, "AccentName", ThemeHelper.AccentLightDefault, false);
+                AccentName = GlobalHelper.CurrentRegistry.ReadValueFromRegistry<string>(RegConfigPath, "AccentName", AccentLightDefault, false);
             }
             catch
             {

@@ -65,8 +65,7 @@ namespace ZenveRo.Function
         public readonly int RunProgressLevel4 = 100000;
         public readonly int RunProgressLevel5 = 500000;
 
-        // Methods
-        public bool WindowIsFristinitialize(string aRegConfigPath)
+        public bool WindowIsFirstInitialize(string aRegConfigPath)
         {
             return !GlobalHelper.CurrentRegistry.DoesRegistryPathExist(aRegConfigPath);
         }
@@ -198,9 +197,9 @@ namespace ZenveRo.Function
             }
         }
 
-        public void InitializeControlConfig(bool aFristinitialize, string aRegConfigPath, List<Control> aConfigControlList)
+        public void InitializeControlConfig(bool aFirstInitialize, string aRegConfigPath, List<Control> aConfigControlList)
         {
-            if (aFristinitialize == true)
+            if (aFirstInitialize == true)
             {
                 return;
             }
@@ -248,7 +247,7 @@ namespace ZenveRo.Function
                             }
                             break;
                         case MetroControls.NumericUpDown numericUpDown:
-                            numericUpDown.Value = (double)GlobalHelper.CurrentRegistry.ReadValueFromRegistry(aRegConfigPath, numericUpDown.Name + GlobalHelper.CurrentRegistry.RegistryValueKey,
+                            numericUpDown.Value = GlobalHelper.CurrentRegistry.ReadValueFromRegistry(aRegConfigPath, numericUpDown.Name + GlobalHelper.CurrentRegistry.RegistryValueKey,
                                 GlobalHelper.CurrentRegistry.DefaultInteger);
                             break;
                         case TextBox textBox:
@@ -586,8 +585,7 @@ namespace ZenveRo.Function
                 var tAdornerLayer = System.Windows.Documents.AdornerLayer.GetAdornerLayer(aControl);
                 if (tAdornerLayer != null)
                 {
-                    var tFrameworkElement = new ToolTipAdorner(aControl, tIconButton);
-                    tAdornerLayer.Add(tFrameworkElement);
+                    tAdornerLayer.Add(new ToolTipAdorner(aControl, tIconButton));
                 }
             }
             catch
@@ -778,10 +776,8 @@ namespace ZenveRo.Function
                     if (bolRun || aProgressArgsData.CurrentProgress == 0 || (nValue <= aProgressArgsData.Maximum && nValue > aProgressArgsData.LastValue))
                     {
                         string strTip = string.Format(aProgressArgsData.TipProgress, aProgressArgsData.TipProgressAction, Convert.ToString(nValue) + "%", GlobalHelper.CurrentWindow.FormatElapsedTime(nSeconds));
-                        if (aProgress is MetroDialogs.ProgressDialogController)
+                        if (aProgress is MetroDialogs.ProgressDialogController tDialog)
                         {
-                            var tDialog = aProgress as MetroDialogs.ProgressDialogController;
-
                             tDialog.SetProgress(nValue);
                             tDialog.SetMessage(strTip);
                         }
@@ -817,9 +813,8 @@ namespace ZenveRo.Function
                         int nSeconds = Convert.ToInt32(tsTime.TotalSeconds);
                         string strTip = string.Format(aProgressArgsData.TipProgress, aProgressArgsData.TipProgressAction, GlobalHelper.CurrentWindow.FormatElapsedTime(nSeconds));
 
-                        if (aProgress is MetroDialogs.ProgressDialogController)
+                        if (aProgress is MetroDialogs.ProgressDialogController tDialog)
                         {
-                            var tDialog = aProgress as MetroDialogs.ProgressDialogController;
                             tDialog.SetMessage(strTip);
                         }
                         else
@@ -861,12 +856,11 @@ namespace ZenveRo.Function
 
         public Binding CreateBinding(string aBindingPath, Type aType, BindingMode mode = BindingMode.Default, int aLevel = 1)
         {
-            var tBind = new Binding(aBindingPath)
+            return new Binding(aBindingPath)
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, aType, aLevel),
                 Mode = mode
             };
-            return tBind;
         }
 
         public double AdjustValueByDPI(double aValue, Visual aVisual)

@@ -28,7 +28,7 @@ namespace ZenveRo.Views
         public string HelpURL;
         public bool ShowAppTitle;
         public string RegConfigPath;
-        public bool Fristinitialize;
+        public bool FirstInitialize;
         public bool ShowWindow;
         //Binding path name
         public string DataContextPropertyPath;
@@ -69,7 +69,7 @@ namespace ZenveRo.Views
             {
                 GlobalHelper.CurrentTheme.LoadCurrentTheme(this);
                 RegConfigPath = GlobalHelper.CurrentRegistry.RegistryWindowPath + Feature.ToString();
-                Fristinitialize = GlobalHelper.CurrentWindow.WindowIsFristinitialize(RegConfigPath);
+                FirstInitialize = GlobalHelper.CurrentWindow.WindowIsFirstInitialize(RegConfigPath);
                 HelpURL = GlobalHelper.CurrentWindow.GetHelpURL(Feature.ToString());
                 FitWindowDimensions();
                 InitializeWindowCommands();
@@ -78,7 +78,7 @@ namespace ZenveRo.Views
                 GlobalHelper.CurrentWindow.TraverseChildControls(this.Content as DependencyObject, ConfigControlSkipList, ref ContentControlList, ref ConfigControlList);
                 GlobalHelper.CurrentWindow.UpdateControlText(Feature.ToString(), ContentControlList, AutoExtractList);
                 if (!ConfigControls) return;
-                GlobalHelper.CurrentWindow.InitializeControlConfig(Fristinitialize, RegConfigPath, ConfigControlList);
+                GlobalHelper.CurrentWindow.InitializeControlConfig(FirstInitialize, RegConfigPath, ConfigControlList);
             }
             catch { }
         }
@@ -222,7 +222,7 @@ namespace ZenveRo.Views
             {
                 this.MinWidth = this.Width;
                 this.MinHeight = this.Height;
-                if (!Fristinitialize && this.ResizeMode != ResizeMode.NoResize)
+                if (!FirstInitialize && this.ResizeMode != ResizeMode.NoResize)
                 {
                     double width = GlobalHelper.CurrentRegistry.ReadValueFromRegistry<double>(RegConfigPath, GlobalHelper.CurrentRegistry.RegistryWindowWidth, this.Width);
                     double height = GlobalHelper.CurrentRegistry.ReadValueFromRegistry<double>(RegConfigPath, GlobalHelper.CurrentRegistry.RegistryWindowHeight, this.Height);
