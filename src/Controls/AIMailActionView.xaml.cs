@@ -223,9 +223,9 @@ namespace ZenveRo.Controls
         {
             if (DataContextViewModel.EmbeddedMailList != null)
             {
-                string Message = JsonConvert.SerializeObject(DataContextViewModel.EmbeddedMailList, Formatting.Indented);
-                Message = Message.Trim(new char[] { '[', ']' }).Replace("Prompt", "提问").Replace("Completion", "答案").Replace("Similarity", "匹配度");
-                await GlobalHelper.CurrentDialog.ShowMessageText(Message, null, GlobalHelper.CurrentLang.GetXMLText(Feature.ToString(), true) + "(内部测试用)");
+                string message = JsonConvert.SerializeObject(DataContextViewModel.EmbeddedMailList, Formatting.Indented);
+                message = message.Trim(new char[] { '[', ']' }).Replace("Prompt", "提问").Replace("Completion", "答案").Replace("Similarity", "匹配度");
+                await GlobalHelper.CurrentDialog.ShowMessageText(message, null, GlobalHelper.CurrentLang.GetXMLText(Feature.ToString(), true) + "(内部测试用)");
             }
         }
 

@@ -238,14 +238,14 @@ namespace ZenveRo.ViewModels
         {
             try
             {
-                KnowledgeUploadView aWindow = new KnowledgeUploadView();
-                KnowledgeUploadViewModel viewModel = aWindow.DataContextViewModel;
+                KnowledgeUploadView uploadWindow = new KnowledgeUploadView();
+                KnowledgeUploadViewModel viewModel = uploadWindow.DataContextViewModel;
                 if (!await LoadUploadMailList(viewModel))
                 {
                     return;
                 }
 
-                if (aWindow.ShowDialog() != true)
+                if (uploadWindow.ShowDialog() != true)
                 {
                     return;
                 }
@@ -267,7 +267,7 @@ namespace ZenveRo.ViewModels
 
                     foreach (UploadMailModel account in viewModel.UploadMailList)
                     {
-                        Items aItemList = viewModel.AccountMailItemList[account.SmtpAddress];
+                        Items itemList = viewModel.AccountMailItemList[account.SmtpAddress];
                         foreach (int index in account.CheckedChildrenIndexList)
                         {
                             if (await MainDataContext.OnUpdateProgressAsync())
@@ -275,7 +275,7 @@ namespace ZenveRo.ViewModels
                                 CancelSource.Cancel();
                                 goto FunEnd;
                             }
-                            dynamic currentBody = aItemList[index].Body;
+                            dynamic currentBody = itemList[index].Body;
                             var task = UploadMailWithPython(currentBody, CancelSource.Token, MainDataContext);
                             uploadTasks.Add(task);
                         }
@@ -308,9 +308,9 @@ namespace ZenveRo.ViewModels
         {
             try
             {
-                JObject JSON = GlobalHelper.CurrentString.MergeJsonObjects(
+                JObject json = GlobalHelper.CurrentString.MergeJsonObjects(
                     GlobalHelper.CurrentAIConfiguration.AIConfigurationJSON, GetEmbeddingDBNameJSON());
-                AIService.Action.AIActionFun aiAction = new AIService.Action.AIActionFun(JSON);
+                AIService.Action.AIActionFun aiAction = new AIService.Action.AIActionFun(json);
                 
 
                 // Split conversation into lines
@@ -429,8 +429,8 @@ namespace ZenveRo.ViewModels
                         
                         if (item is MailItem)
                         {
-                            UploadMailModel uploadML = new UploadMailModel(UploadMailType.MailItem, uploadAccount, i);
-                            uploadAccount.Children.Add(uploadML);
+                            UploadMailModel uploadMail = new UploadMailModel(UploadMailType.MailItem, uploadAccount, i);
+                            uploadAccount.Children.Add(uploadMail);
                         }
                     }
 
@@ -463,9 +463,7 @@ namespace ZenveRo.ViewModels
                 {
                     return true;
                 }
-                var ss = MultiSelectComboBox.GetSelectedItemList(AccountText);
-
-                return ss.Contains(aSenderAddress);
+                return MultiSelectComboBox.GetSelectedItemList(AccountText).Contains(aSenderAddress);
             }
             catch
             {
@@ -491,9 +489,9 @@ namespace ZenveRo.ViewModels
             var itemCount = 0;
             try
             {
-                JObject JSON = GlobalHelper.CurrentString.MergeJsonObjects(
+                JObject json = GlobalHelper.CurrentString.MergeJsonObjects(
                     GlobalHelper.CurrentAIConfiguration.AIConfigurationJSON, GetEmbeddingDBNameJSON());
-                AIService.Action.AIActionFun aiAction = new AIService.Action.AIActionFun(JSON);
+                AIService.Action.AIActionFun aiAction = new AIService.Action.AIActionFun(json);
 
                 // Retrieve knowledge row count
                 itemCount = aiAction.GetKnowledgeRowCount();
@@ -509,9 +507,9 @@ namespace ZenveRo.ViewModels
         {
             try
             {
-                JObject JSON = GlobalHelper.CurrentString.MergeJsonObjects(
+                JObject json = GlobalHelper.CurrentString.MergeJsonObjects(
                     GlobalHelper.CurrentAIConfiguration.AIConfigurationJSON, GetEmbeddingDBNameJSON());
-                AIService.Action.AIActionFun aiAction = new AIService.Action.AIActionFun(JSON);
+                AIService.Action.AIActionFun aiAction = new AIService.Action.AIActionFun(json);
                 // Delete knowledge table
                 return aiAction.ClearKnowledgeTable();
             }

@@ -244,9 +244,7 @@ namespace ZenveRo.Views
         {
             try
             {
-                WindowInteropHelper owner = new WindowInteropHelper(this);
-               
-                owner.Owner = GlobalHelper.CurrentOutlook.Hwnd;
+                new WindowInteropHelper(this).Owner = GlobalHelper.CurrentOutlook.Hwnd;
             }
             catch { }
         }
