@@ -17,7 +17,7 @@ namespace ZenveRo.Function
         public readonly string AIMessageRole = nameof(AIMessageRole);
         public readonly string AIMessageCommand = nameof(AIMessageCommand);
         public readonly string AITemperature = nameof(AITemperature);
-        public readonly string AIStreame = nameof(AIStreame);
+        public readonly string AIStream = nameof(AIStream);
         public readonly string AIAction = nameof(AIAction);
         public readonly string AIEntryID = nameof(AIEntryID);
         public readonly string AIMessage = nameof(AIMessage);

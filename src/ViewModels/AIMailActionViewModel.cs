@@ -51,15 +51,15 @@ namespace ZenveRo.ViewModels
         private Visibility _ExpanderVisibility;
         private string _ArrowImageName = "LeftArrow";
 
-        public bool IsExpanded => ControlVisibility == System.Windows.Visibility.Visible;
+        public bool IsExpanded => ControlVisibility == Visibility.Visible;
 
-        public bool IsExpanderVisibility => ExpanderVisibility == System.Windows.Visibility.Visible;
+        public bool IsExpanderVisibility => ExpanderVisibility == Visibility.Visible;
 
         public string TitleText
         {
             get
             {
-                return $"{GlobalHelper.CurrentLang.GetXMLText(Feature.ToString(), true)}";
+                return GlobalHelper.CurrentLang.GetXMLText(Feature.ToString(), true);
             }
         }
 
@@ -67,7 +67,7 @@ namespace ZenveRo.ViewModels
         {
             get
             {
-                return $"{GlobalHelper.CurrentLang.FormatText("HelpToolTip", TitleText)}";
+                return GlobalHelper.CurrentLang.FormatText("HelpToolTip", TitleText);
             }
         }
 
@@ -107,7 +107,7 @@ namespace ZenveRo.ViewModels
         private bool _AnimationActive;
         private bool _ScrollToEnd;
         private SearchResult[] _EmbeddedMailList;
-        private Visibility _HandleVisibility = System.Windows.Visibility.Collapsed;
+        private Visibility _HandleVisibility = Visibility.Collapsed;
         private string _CopyImageName = "Clipboard";
 
         public bool RunChat
@@ -131,10 +131,10 @@ namespace ZenveRo.ViewModels
             {
                 if (RunChat)
                 {
-                    return $"Stop";
+                    return "Stop";
                 }
 
-                return $"Start";
+                return "Start";
             }
         }
 
@@ -144,9 +144,9 @@ namespace ZenveRo.ViewModels
             {
                 if (RunChat)
                 {
-                    return $"{GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "Stop")}";
+                    return GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "Stop");
                 }
-                return $"{GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "Start")}";
+                return GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "Start");
             }
         }
 
@@ -212,10 +212,10 @@ namespace ZenveRo.ViewModels
             {
                 if (!string.IsNullOrEmpty(RoundRightLabel))
                 {
-                    return System.Windows.Visibility.Visible;
+                    return Visibility.Visible;
                 }
 
-                return System.Windows.Visibility.Collapsed;
+                return Visibility.Collapsed;
             }
         }
 
@@ -276,7 +276,7 @@ namespace ZenveRo.ViewModels
         {
             get
             {
-                return $"{GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "CopyToolTip")}";
+                return GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "CopyToolTip");
             }
         }
 
@@ -284,7 +284,7 @@ namespace ZenveRo.ViewModels
         {
             get
             {
-                return $"{GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "RegenerationToolTip")}";
+                return GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "RegenerationToolTip");
             }
         }
 
@@ -292,7 +292,7 @@ namespace ZenveRo.ViewModels
         {
             get
             {
-                return $"{GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "OptionToolTip")}";
+                return GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "OptionToolTip");
             }
         }
 
@@ -340,7 +340,7 @@ namespace ZenveRo.ViewModels
                 {
                     return Visibility.Collapsed;
                 }
-                return System.Windows.Visibility.Visible;
+                return Visibility.Visible;
             }
         }
 
@@ -350,9 +350,9 @@ namespace ZenveRo.ViewModels
             {
                 if (Action.Type != ActionViewModel.AIActionType.Polish)
                 {
-                    return System.Windows.Visibility.Collapsed;
+                    return Visibility.Collapsed;
                 }
-                return System.Windows.Visibility.Visible;
+                return Visibility.Visible;
             }
         }
 
@@ -364,10 +364,9 @@ namespace ZenveRo.ViewModels
         {
             get
             {
-                var AIServiceType = GlobalHelper.CurrentAIConfiguration.AIServiceType;
-                string ReplyActionType = ActionViewModel.AIActionType.Reply.ToString().ToLower();
-                string AIServiceTypeName = AIServiceType.ToString().ToLower();
-                return ReplyActionType + "_" + AIServiceTypeName + "_embedding.db";
+                string replyActionType = ActionViewModel.AIActionType.Reply.ToString().ToLower();
+                string aiServiceTypeName = GlobalHelper.CurrentAIConfiguration.AIServiceType.ToString().ToLower();
+                return replyActionType + "_" + aiServiceTypeName + "_embedding.db";
             }
         }
 
@@ -391,10 +390,10 @@ namespace ZenveRo.ViewModels
             {
                 if (HandleVisibility != Visibility.Visible)
                 {
-                    return $"{GlobalHelper.CurrentLang.FormatText("HintActionTagTip", Action.Tag)}";
+                    return GlobalHelper.CurrentLang.FormatText("HintActionTagTip", Action.Tag);
                 }
 
-                return $"{GlobalHelper.CurrentLang.GetXMLText("HintActionIncorrectTip")}";
+                return GlobalHelper.CurrentLang.GetXMLText("HintActionIncorrectTip");
             }
         }
 
@@ -509,11 +508,10 @@ namespace ZenveRo.ViewModels
             RunAISettingAfter();
         }
 
-        public async void ReplyCommandExecute1()
+        public async void ReplyHtmlCommandExecute()
         {
             string selectionHtmlText = await GlobalHelper.CurrentWord.GetSelectionHtmlText();
-            string insertHtmlText = InsertAnswerValue;
-            insertHtmlText = GlobalHelper.CurrentWord.ReplaceHtmlBodyContent(selectionHtmlText, insertHtmlText);
+            string insertHtmlText = GlobalHelper.CurrentWord.ReplaceHtmlBodyContent(selectionHtmlText, InsertAnswerValue);
             await GlobalHelper.CurrentWord.SelectionInsertHtmlText(insertHtmlText);
         }
 
@@ -764,10 +762,10 @@ namespace ZenveRo.ViewModels
             {
                 RunChat = true;
                 AnimationActive = true;
-                RoundRightLabel = $"{GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "PythonChat")}";
+                RoundRightLabel = GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "PythonChat");
                 AnswerValue = string.Empty;
                 EmbeddedMailList = null;
-                HandleVisibility = System.Windows.Visibility.Collapsed;
+                HandleVisibility = Visibility.Collapsed;
 
                 var actionDetailsJson = GlobalHelper.CurrentString.MergeJsonObjects(GlobalHelper.CurrentAIConfiguration.AIConfigurationJSON, GetCurrentActionDetail(aPrefixMessage));
                 var aiAction = new AIService.Action.AIActionFun(actionDetailsJson);
@@ -803,7 +801,7 @@ namespace ZenveRo.ViewModels
                     return;
                 }
                 EmbeddedMailList = aiAction.Configuration.EmbeddedMailList;
-                HandleVisibility = System.Windows.Visibility.Visible;
+                HandleVisibility = Visibility.Visible;
 
                 var actionNameJson = GetCurrentActionName();
                 SaveHistoryActionDetails(actionNameJson, aEntryID, aCurrentMessage, aPrefixMessage, aHistoryMessageList);
@@ -865,7 +863,7 @@ namespace ZenveRo.ViewModels
                 [GlobalHelper.CurrentAIConfiguration.AIMessageRole] = Action.Role,
                 [GlobalHelper.CurrentAIConfiguration.AIMessageCommand] = Action.Command + (string.IsNullOrEmpty(aPrefix) ? string.Empty : GlobalHelper.CurrentString.DoubleNewLineBreak + aPrefix),
                 [GlobalHelper.CurrentAIConfiguration.AITemperature] = "0.2",
-                [GlobalHelper.CurrentAIConfiguration.AIStreame] = true.ToString(),
+                [GlobalHelper.CurrentAIConfiguration.AIStream] = true.ToString(),
             };
             if (ReplyAction)
             {
@@ -877,11 +875,10 @@ namespace ZenveRo.ViewModels
 
         public JObject GetCurrentActionName()
         {
-            JObject actionDetailsJson = new JObject
+            return new JObject
             {
                 [GlobalHelper.CurrentAIConfiguration.AIAction] = Action.Name
             };
-            return actionDetailsJson;
         }
 
         public void SetHistoryActionDetailsInfo()
@@ -996,15 +993,15 @@ namespace ZenveRo.ViewModels
                 if (HistoryActionDetailsJSONDic.TryGetValue(keyActionJsonString, out CurrentActionDetails) && summaryOrTranslationAction)
                 {
                     AnswerValue = CurrentActionDetails.Answer;
-                    RoundRightLabel = $"{GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "History")}";
-                    HandleVisibility = System.Windows.Visibility.Visible;
+                    RoundRightLabel = GlobalHelper.CurrentLang.GetXMLText(Feature.ToString() + "History");
+                    HandleVisibility = Visibility.Visible;
                 }
                 else
                 {
                     CurrentActionDetails = null;
                     AnswerValue = string.Empty;
                     RoundRightLabel = string.Empty;
-                    HandleVisibility = System.Windows.Visibility.Collapsed;
+                    HandleVisibility = Visibility.Collapsed;
                 }
                 EmbeddedMailList = null;
             }
