@@ -18,11 +18,7 @@ namespace ZenveRo.Function
         {
             if (!string.IsNullOrEmpty(aTitleText))
             {
-                aTitleText = aTitleText.TrimEnd(new char[]
-                {
-                    ':',
-                    '：'
-                });
+                aTitleText = aTitleText.TrimEnd(':', '：');
             }
             if (aParentWindow != null)
             {
@@ -51,11 +47,7 @@ namespace ZenveRo.Function
         {
             if (!string.IsNullOrEmpty(aTitleText))
             {
-                aTitleText = aTitleText.TrimEnd(new char[]
-                {
-                    ':',
-                    '：'
-                });
+                aTitleText = aTitleText.TrimEnd(':', '：');
             }
             if (aParentWindow != null)
             {
